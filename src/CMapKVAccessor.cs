@@ -113,7 +113,7 @@ namespace Sydavan.Client
                         if (readDataSize == 0)
                         {
                             return new ReadResult(
-                                    StateServerResult.OK, new byte[0],
+                                    StateServerResult.Success, new byte[0],
                                     statusLength, hasMoreData);
                         }
 
@@ -127,7 +127,7 @@ namespace Sydavan.Client
                         if (statusRetVal == OK_SYDAVAN_STATUS)
                         {
                             return new ReadResult(
-                                StateServerResult.OK, readData,
+                                StateServerResult.Success, readData,
                                 statusLength, hasMoreData);
                         }
                     }
@@ -151,11 +151,11 @@ namespace Sydavan.Client
                     retVal = statusRetVal;
                 }
 
-                // A missing object is returned as NotFound rather than thrown, whichever of the
+                // A missing object is returned as ObjectNotFound rather than thrown, whichever of the
                 // two calls reported it.
                 if(retVal == SOSERR_OBJECT_NOT_FOUND)
                 {
-                    return new ReadResult(StateServerResult.NotFound);
+                    return new ReadResult(StateServerResult.ObjectNotFound);
                 }
                 else
                 {
@@ -211,7 +211,7 @@ namespace Sydavan.Client
                         if (readDataSize == 0)
                         {
                             return new ReadResult(
-                                    StateServerResult.OK, new byte[0],
+                                    StateServerResult.Success, new byte[0],
                                     statusLength, hasMoreData);
                         }
 
@@ -225,7 +225,7 @@ namespace Sydavan.Client
                         if (statusRetVal == OK_SYDAVAN_STATUS)
                         {
                             return new ReadResult(
-                                StateServerResult.OK, readData,
+                                StateServerResult.Success, readData,
                                 statusLength, hasMoreData);
                         }
                     }
@@ -247,7 +247,7 @@ namespace Sydavan.Client
 
                 if(retVal == SOSERR_OBJECT_NOT_FOUND)
                 {
-                    return new ReadResult(StateServerResult.NotFound);
+                    return new ReadResult(StateServerResult.ObjectNotFound);
                 }
                 else
                 {

@@ -244,7 +244,7 @@ namespace Sydavan.Client
 			}
 
 			// Only objects that may never be preempted are kept out of LRU preemption.
-			objParams.allow_lru = PreemptionPriority != ObjectPreemptionPriority.NeverPreempt;
+			objParams.allow_lru = PreemptionPriority != ObjectPreemptionPriority.NotRemovable;
       objParams.allow_repl       = AllowReplication;
 
       // BackingStoreMode and DefaultCoherencyPolicy are narrowed to bytes for the native

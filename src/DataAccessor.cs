@@ -85,7 +85,7 @@ namespace Sydavan.Client
             var helper = new SosslibPutHelper(this, (PutParams)putParams, bytes, offset, count);
             var putFlags = helper.GetPutFlags(putParams.PutOptions);
             int retval;
-            var asyncContext = await AsyncContextManager.Instance.CreateAndRegisterContext(
+            var asyncContext = await AsyncContextManager.Instance.CreateAndRegisterContext<AsyncPutResult>(
                 (ctx, status, args) => this.FinishPut(ctx, status, args, obj, putFlags, count, putParams),
                 cancellationToken,
                 Disposables(helper),
@@ -191,7 +191,7 @@ namespace Sydavan.Client
 			OnDeleting();
             int status;
             var asyncContext = await AsyncContextManager.Instance
-                .CreateAndRegisterContext(
+                .CreateAndRegisterContext<DeleteResult>(
                     (ctx, s, args) => this.FinishDelete(ctx, s, args, options),
                     cancellationToken,
                     null,
@@ -303,7 +303,7 @@ namespace Sydavan.Client
             if ((readOptions & ReadOptions.ReadFromRemoteStoreOnly) != 0)
                 readFlags |= 16u; // remote store only
 
-            var asyncContext = await AsyncContextManager.Instance.CreateAndRegisterContext(
+            var asyncContext = await AsyncContextManager.Instance.CreateAndRegisterContext<AsyncReadResult>(
                 (ctx, status, args) => this.StartReadingData(ctx, status, args, readOptions, ce),
                 cancellationToken, null, nameof(ReadAsync));
 
@@ -484,7 +484,7 @@ namespace Sydavan.Client
             if ((options & ReadOptions.ReadFromRemoteStoreOnly) != 0)
                 readFlags |= 16u; // remote store only
 
-            var asyncContext = await AsyncContextManager.Instance.CreateAndRegisterContext(
+            var asyncContext = await AsyncContextManager.Instance.CreateAndRegisterContext<AsyncReadMetadataResult>(
                 (ctx, status, args) => this.StartReadingMetadata(ctx, status, args, options, readFlags),
                 cancellationToken, null, nameof(ReadMetadataAsync));
             using (asyncContext.GetCancelBlocker())
@@ -673,7 +673,7 @@ namespace Sydavan.Client
                 return DataAccessor.GetException("process " + opName + " on", status, null);
             };
 
-            var asyncContext = await AsyncContextManager.Instance.CreateAndRegisterContext(
+            var asyncContext = await AsyncContextManager.Instance.CreateAndRegisterContext<byte[]>(
                 (ctx, status, args) => StartReadingInvokeData(ctx, status, args, exceptionGenerator),
                 cancellationToken, Disposables(parameters), nameof(InvokeAsync));
             using (asyncContext.GetCancelBlocker())
@@ -757,7 +757,7 @@ namespace Sydavan.Client
             LockTicket lockTicket = default,
             CancellationToken cancellationToken = default)
         {
-            var asyncContext = await AsyncContextManager.Instance.CreateAndRegisterContext(
+            var asyncContext = await AsyncContextManager.Instance.CreateAndRegisterContext<AsyncAcquireLockResult>(
                 (ctx, status, args) => this.FinishAcquireOrUpdateLock(ctx, status, args, throwOnError),
                 cancellationToken, null, nameof(AcquireOrUpdateLockAsync));
 
@@ -823,7 +823,7 @@ namespace Sydavan.Client
                 throw new ArgumentException("LockTicket supplied is invalid", nameof(lockTicket));
             }
 
-            var asyncContext = await AsyncContextManager.Instance.CreateAndRegisterContext(
+            var asyncContext = await AsyncContextManager.Instance.CreateAndRegisterContext<StateServerResult>(
                 (ctx, s, args) => this.FinishReleaseLock(ctx, s, args),
                 cancellationToken, null, nameof(ReleaseLockAsync));
 
@@ -901,7 +901,7 @@ namespace Sydavan.Client
             var ssm = new SydavanObjMetadata();
             metadata.CopyTo(ssm);
 
-            var asyncContext = await AsyncContextManager.Instance.CreateAndRegisterContext(
+            var asyncContext = await AsyncContextManager.Instance.CreateAndRegisterContext<StateServerResult>(
                 (ctx, s, args) => this.FinishUpdateMetadata(ctx, s, args),
                 cancellationToken,
                 Disposables(ssm),
@@ -1041,15 +1041,15 @@ namespace Sydavan.Client
         {
             switch (eventCode)
             {
-                case StateServerEventCode.ObjectExpired:
-                case StateServerEventCode.ObjectEvicted:
-                case StateServerEventCode.NamespaceExpired:
-                case StateServerEventCode.NamespaceEvicted:
-                case StateServerEventCode.QueryComplete:
-                case StateServerEventCode.PublishSucceeded:
-                case StateServerEventCode.PublishFailed:
-                case StateServerEventCode.SubscriptionExpired:
-                case StateServerEventCode.SessionExpired:
+                case StateServerEventCode.ObjectTimeout:
+                case StateServerEventCode.LowMemory:
+                case StateServerEventCode.Dependency:
+                case StateServerEventCode.LoadFromBackingStore:
+                case StateServerEventCode.StoreInBackingStore:
+                case StateServerEventCode.EraseFromBackingStore:
+                case StateServerEventCode.StopInvocationGrid:
+                case StateServerEventCode.SignalInvocationGrid:
+                case StateServerEventCode.SignalMetaInvocationGrid:
                     if (key.IsSessionKey)
                     {
                         return SessionAccessor.RaiseSessionExpiredEvent(key, eventCode);

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Text;
 using System.Runtime.Serialization;
-using Sydavan.Shared;
 
 namespace Sydavan.Client
 {
@@ -16,6 +15,11 @@ namespace Sydavan.Client
         private String _operation;
         private int _statusCode;
         private string _key;
+
+        // native status for success, the not-authorized status, and the most remote store names
+        internal const int SC_RETURN_TRUE = 1;
+        internal const int SC_NOT_AUTHORIZED = (int)StatusCodes.NOT_AUTHORIZED;
+        internal const int MAX_SITENAMES = 8;
 
         /// <summary>
         /// Builds "operation (and key) plus code", then adds the native library's text when there
@@ -71,67 +75,67 @@ namespace Sydavan.Client
         /// </summary>
         internal static StateServerException GetException(string operation, int statusCode, string key)
         {
-            if (statusCode == (int)StatusCodes.ObjectNotFound)
+            if (statusCode == (int)StatusCodes.OBJ_NOT_FOUND)
             {
                 return new ObjectNotFoundException(operation, statusCode, key);
             }
-            else if (statusCode == (int)StatusCodes.ObjectLocked)
+            else if (statusCode == (int)StatusCodes.OBJ_LOCKED)
             {
                 return new ObjectLockedException(operation, statusCode, key);
             }
-            else if (statusCode == (int)StatusCodes.ObjReading)
+            else if (statusCode == (int)StatusCodes.OBJ_READING)
             {
                 return new ReadThroughPendingException(operation, key);
             }
-            else if (statusCode == (int)StatusCodes.ObjectExists)
+            else if (statusCode == (int)StatusCodes.OBJ_EXISTS)
             {
                 return new ObjectExistsException(operation, statusCode, key);
             }
-            else if (statusCode == (int)StatusCodes.LocalServiceUnavailable)
+            else if (statusCode == (int)StatusCodes.CANT_CONNECT)
             {
                 return new LocalServiceUnavailableException();
             }
-            else if (statusCode == (int)StatusCodes.NotLicensed)
+            else if (statusCode == (int)StatusCodes.NOT_LICENSED)
             {
                 return new NotLicensedException(operation, statusCode);
             }
-            else if (statusCode == (int)StatusCodes.NotReady)
+            else if (statusCode == (int)StatusCodes.NOT_READY)
             {
                 return new NotReadyException(operation, statusCode);
             }
-            else if (statusCode == (int)StatusCodes.Timeout)
+            else if (statusCode == (int)StatusCodes.TIMEOUT)
             {
                 return new TimeoutException(operation, statusCode);
             }
-            else if (statusCode == (int)StatusCodes.NotAuthorized)
+            else if (statusCode == (int)StatusCodes.NOT_AUTHORIZED)
             {
                 return new NotAuthorizedException(operation, statusCode);
             }
-            else if (statusCode == (int)StatusCodes.AuthNotNeeded)
+            else if (statusCode == (int)StatusCodes.AUTH_NOT_NEEDED)
             {
                 return new AuthorizationNotNeededException(operation, statusCode);
             }
-            else if (statusCode == (int)StatusCodes.MultiLogin)
+            else if (statusCode == (int)StatusCodes.MULTI_LOGIN)
             {
                 return new MultipleLoginException(operation, statusCode);
             }
-            else if (statusCode == (int)StatusCodes.OptimisticLockFailure)
+            else if (statusCode == (int)StatusCodes.VERSION_MISMATCH)
             {
                 return new OptimisticLockException(operation, statusCode, key);
             }
-            else if (statusCode == (int)StatusCodes.LocalStoreNameConfiguration)
+            else if (statusCode == (int)StatusCodes.LCL_NAME_NOT_SET)
             {
                 return new LocalStoreNameConfigurationException(operation, statusCode, key);
             }
-            else if (statusCode == (int)StatusCodes.NoActiveRemoteStore)
+            else if (statusCode == (int)StatusCodes.NO_ACTIVE_REM)
             {
                 return new NoActiveRemoteStoreException(operation, statusCode, key);
             }
-            else if (statusCode == (int)StatusCodes.RemoteStoreAccess)
+            else if (statusCode == (int)StatusCodes.CANT_ACCESS_REM)
             {
                 return new RemoteStoreAccessException(operation, statusCode, key);
             }
-            else if (statusCode == (int)StatusCodes.OperationNotImplemented)
+            else if (statusCode == (int)StatusCodes.NOT_IMPLEMENTED)
             {
                 return new OperationNotImplementedException(operation, statusCode, key);
             }
@@ -188,9 +192,10 @@ namespace Sydavan.Client
 
 
         /// <summary>
-        /// No message is passed to the base, so Message is the default IOException text.
+        /// The message is built from the operation, code and key by GenerateMessage.
         /// </summary>
         public StateServerException(String operation, int statusCode, string key)
+            : base(GenerateMessage(operation, statusCode, key))
         {
             Init(operation, statusCode, key);
         }
@@ -265,7 +270,7 @@ namespace Sydavan.Client
         /// Use this overload when no status code is at hand. It always records ObjectNotFound.
         /// </summary>
         public ObjectNotFoundException(String operation, string key)
-            : base(operation, (int)StatusCodes.ObjectNotFound, key,
+            : base(operation, (int)StatusCodes.OBJ_NOT_FOUND, key,
                    String.Format(DAStringResources.ERR_StateServerExceptionObjectNotFound,
                                     operation, key, null))
         {
@@ -278,7 +283,7 @@ namespace Sydavan.Client
         }
 
         public ObjectNotFoundException(String operation, string key, String message)
-            : base(operation, (int)StatusCodes.ObjectNotFound, key, message)
+            : base(operation, (int)StatusCodes.OBJ_NOT_FOUND, key, message)
         {
         }
 
@@ -290,7 +295,7 @@ namespace Sydavan.Client
 
         public ObjectNotFoundException(String operation, string key,
                                       String message, Exception innerException)
-            : base(operation, (int)StatusCodes.ObjectNotFound, key, message,
+            : base(operation, (int)StatusCodes.OBJ_NOT_FOUND, key, message,
                    innerException)
         {
         }
@@ -315,7 +320,7 @@ namespace Sydavan.Client
         }
 
         public ObjectLockedException(String operation, string key)
-            : base(operation, (int)StatusCodes.ObjectLocked, key,
+            : base(operation, (int)StatusCodes.OBJ_LOCKED, key,
                    String.Format(DAStringResources.ERR_StateServerExceptionObjectLocked,
                                         operation, key, null))
         {
@@ -328,13 +333,13 @@ namespace Sydavan.Client
         }
 
         public ObjectLockedException(String operation, string key, String message)
-            : base(operation, (int)StatusCodes.ObjectLocked, key, message)
+            : base(operation, (int)StatusCodes.OBJ_LOCKED, key, message)
         {
         }
 
         public ObjectLockedException(String operation, string key,
                                     String message, Exception innerException)
-            : base(operation, (int)StatusCodes.ObjectLocked, key, message,
+            : base(operation, (int)StatusCodes.OBJ_LOCKED, key, message,
                    innerException)
         {
         }
@@ -359,7 +364,7 @@ namespace Sydavan.Client
         }
 
         public ObjectExistsException(String operation, string key)
-            : base(operation, (int)StatusCodes.ObjectExists, key,
+            : base(operation, (int)StatusCodes.OBJ_EXISTS, key,
                   String.Format(DAStringResources.ERR_StateServerExceptionObjectExists,
                                 operation, key, null))
         {
@@ -372,7 +377,7 @@ namespace Sydavan.Client
         }
 
         public ObjectExistsException(String operation, string key, String message)
-            : base(operation, (int)StatusCodes.ObjectExists, key, message)
+            : base(operation, (int)StatusCodes.OBJ_EXISTS, key, message)
         {
         }
 
@@ -384,7 +389,7 @@ namespace Sydavan.Client
 
         public ObjectExistsException(String operation, string key,
                                      String message, Exception innerException)
-            : base(operation, (int)StatusCodes.ObjectExists, key, message,
+            : base(operation, (int)StatusCodes.OBJ_EXISTS, key, message,
                    innerException)
         {
         }
@@ -404,7 +409,7 @@ namespace Sydavan.Client
         }
 
         public LocalServiceUnavailableException()
-            : base(DAStringResources.S_Open, (int)StatusCodes.LocalServiceUnavailable,
+            : base(DAStringResources.S_Open, (int)StatusCodes.CANT_CONNECT,
                    null, DAStringResources.ERR_LocalServiceUnavailable)
         {
         }
@@ -429,19 +434,19 @@ namespace Sydavan.Client
         }
 
         public NotLicensedException()
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NotLicensed,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NOT_LICENSED,
                    null, DAStringResources.ERR_NotLicensed)
         {
         }
 
         public NotLicensedException(String message)
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NotLicensed,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NOT_LICENSED,
                     null, message)
         {
         }
 
         public NotLicensedException(String message, Exception innerException)
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NotLicensed,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NOT_LICENSED,
                     null, message, innerException)
         {
         }
@@ -464,31 +469,31 @@ namespace Sydavan.Client
         }
 
         public NotReadyException()
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NotReady,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NOT_READY,
                     null, DAStringResources.ERR_ServerNotReady)
         {
         }
 
         public NotReadyException(String message)
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NotReady,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NOT_READY,
                     null, message)
         {
         }
 
         public NotReadyException(String operation, String message)
-            : base(operation, (int)StatusCodes.NotReady, null, message)
+            : base(operation, (int)StatusCodes.NOT_READY, null, message)
         {
         }
 
         public NotReadyException(String message, Exception innerException)
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NotReady,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NOT_READY,
                     null, message, innerException)
         {
         }
 
         public NotReadyException(String operation, String message,
                                  Exception innerException)
-            : base(operation, (int)StatusCodes.NotReady, null, message,
+            : base(operation, (int)StatusCodes.NOT_READY, null, message,
                    innerException)
         {
         }
@@ -512,31 +517,31 @@ namespace Sydavan.Client
         }
 
         public TimeoutException()
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.Timeout,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.TIMEOUT,
                     null, DAStringResources.ERR_Timeout)
         {
         }
 
         public TimeoutException(String message)
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.Timeout,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.TIMEOUT,
                    null, message)
         {
         }
 
         public TimeoutException(String operation, String message)
-            : base(operation, (int)StatusCodes.Timeout, null, message)
+            : base(operation, (int)StatusCodes.TIMEOUT, null, message)
         {
         }
 
         public TimeoutException(String message, Exception innerException)
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.Timeout,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.TIMEOUT,
                     null, message, innerException)
         {
         }
 
         public TimeoutException(String operation, String message,
                                   Exception innerException)
-            : base(operation, (int)StatusCodes.Timeout, null, message,
+            : base(operation, (int)StatusCodes.TIMEOUT, null, message,
                    innerException)
         {
         }
@@ -562,7 +567,7 @@ namespace Sydavan.Client
         }
 
         public ReadThroughPendingException(String operation, string key)
-            : base(operation, (int)StatusCodes.ObjReading, key,
+            : base(operation, (int)StatusCodes.OBJ_READING, key,
                   String.Format(DAStringResources.ERR_StateServerExceptionObjReading, operation, key))
         {
         }
@@ -574,7 +579,7 @@ namespace Sydavan.Client
         }
 
         public ReadThroughPendingException(String operation, string key, String message)
-            : base(operation, (int)StatusCodes.ObjReading, key, message)
+            : base(operation, (int)StatusCodes.OBJ_READING, key, message)
         {
         }
 
@@ -586,7 +591,7 @@ namespace Sydavan.Client
 
         public ReadThroughPendingException(String operation, string key,
                                            String message, Exception innerException)
-            : base(operation, (int)StatusCodes.ObjReading, key, message,
+            : base(operation, (int)StatusCodes.OBJ_READING, key, message,
                    innerException)
         {
         }
@@ -613,7 +618,7 @@ namespace Sydavan.Client
         }
 
         public ReadThroughTimeoutException(String operation, string key)
-            : base(operation, (int)StatusCodes.Timeout, key,
+            : base(operation, (int)StatusCodes.TIMEOUT, key,
                    String.Format(DAStringResources.ERR_ReadThroughTimeout,
                                  operation, key))
         {
@@ -626,7 +631,7 @@ namespace Sydavan.Client
         }
 
         public ReadThroughTimeoutException(String operation, string key, String message)
-            : base(operation, (int)StatusCodes.Timeout, key, message)
+            : base(operation, (int)StatusCodes.TIMEOUT, key, message)
         {
         }
 
@@ -638,7 +643,7 @@ namespace Sydavan.Client
 
         public ReadThroughTimeoutException(String operation, string key,
                                            String message, Exception innerException)
-            : base(operation, (int)StatusCodes.Timeout, key, message,
+            : base(operation, (int)StatusCodes.TIMEOUT, key, message,
                    innerException)
         {
         }
@@ -662,19 +667,19 @@ namespace Sydavan.Client
         }
 
         public NotAuthorizedException()
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NotAuthorized,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NOT_AUTHORIZED,
                     null, DAStringResources.ERR_NotAuthorized)
         {
         }
 
         public NotAuthorizedException(String message)
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NotAuthorized,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NOT_AUTHORIZED,
                     null, message)
         {
         }
 
         public NotAuthorizedException(String message, Exception innerException)
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NotAuthorized,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NOT_AUTHORIZED,
                     null, message, innerException)
         {
         }
@@ -698,19 +703,19 @@ namespace Sydavan.Client
         }
 
         public MultipleLoginException()
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.MultiLogin,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.MULTI_LOGIN,
                     null, DAStringResources.ERR_MultiLogin)
         {
         }
 
         public MultipleLoginException(String message)
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.MultiLogin,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.MULTI_LOGIN,
                     null, message)
         {
         }
 
         public MultipleLoginException(String message, Exception innerException)
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.MultiLogin,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.MULTI_LOGIN,
                     null, message, innerException)
         {
         }
@@ -734,19 +739,19 @@ namespace Sydavan.Client
         }
 
         public AuthorizationNotNeededException()
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.AuthNotNeeded,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.AUTH_NOT_NEEDED,
                     null, DAStringResources.ERR_AuthNotNeeded)
         {
         }
 
         public AuthorizationNotNeededException(String message)
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.AuthNotNeeded,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.AUTH_NOT_NEEDED,
                     null, message)
         {
         }
 
         public AuthorizationNotNeededException(String message, Exception innerException)
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.AuthNotNeeded,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.AUTH_NOT_NEEDED,
                     null, message, innerException)
         {
         }
@@ -776,7 +781,7 @@ namespace Sydavan.Client
         }
 
         internal OptimisticLockException(String operation, string key)
-            : base(operation, (int)StatusCodes.OptimisticLockFailure,
+            : base(operation, (int)StatusCodes.VERSION_MISMATCH,
                    key, String.Format(DAStringResources.ERR_OptimisticLockVersionMismatch,
                                       operation, key, null))
         {
@@ -784,20 +789,20 @@ namespace Sydavan.Client
 
         public OptimisticLockException()
             : base(DAStringResources.S_UnknownOperation,
-                   (int)StatusCodes.OptimisticLockFailure,
+                   (int)StatusCodes.VERSION_MISMATCH,
                    null, DAStringResources.ERR_OptimisticLockVersionMismatch2)
         {
         }
 
         public OptimisticLockException(String message)
             : base(DAStringResources.S_UnknownOperation,
-                   (int)StatusCodes.OptimisticLockFailure, null, message)
+                   (int)StatusCodes.VERSION_MISMATCH, null, message)
         {
         }
 
         public OptimisticLockException(String message, Exception innerException)
             : base(DAStringResources.S_UnknownOperation,
-                   (int)StatusCodes.OptimisticLockFailure, null, message, innerException)
+                   (int)StatusCodes.VERSION_MISMATCH, null, message, innerException)
         {
         }
     }
@@ -891,16 +896,16 @@ namespace Sydavan.Client
         }
 
         /// <summary>
-        /// With no id given, AppId is 0 and the status is NoSuchAppId.
+        /// With no id given, AppId is 0 and the status is NO_SUCH_APPID.
         /// </summary>
         public EventRegistrationException()
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NoSuchAppId, null)
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NO_SUCH_APPID, null)
         {
             _appId = 0;
         }
 
         public EventRegistrationException(String message)
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NoSuchAppId, null,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NO_SUCH_APPID, null,
                    message)
         {
             _appId = 0;
@@ -908,7 +913,7 @@ namespace Sydavan.Client
 
         public EventRegistrationException(String message,
                                           Exception innerException)
-            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NoSuchAppId, null,
+            : base(DAStringResources.S_UnknownOperation, (int)StatusCodes.NO_SUCH_APPID, null,
                    message, innerException)
         {
             _appId = 0;
@@ -941,7 +946,7 @@ namespace Sydavan.Client
         }
 
         public LocalStoreNameConfigurationException(String operation, string key)
-            : base(operation, (int)StatusCodes.LocalStoreNameConfiguration, key,
+            : base(operation, (int)StatusCodes.LCL_NAME_NOT_SET, key,
                    String.Format(DAStringResources.ERR_LocalStoreNameConfiguration,
                                         operation, key, null))
         {
@@ -955,13 +960,13 @@ namespace Sydavan.Client
 
         public LocalStoreNameConfigurationException(String operation, string key,
                                                     String message)
-            : base(operation, (int)StatusCodes.LocalStoreNameConfiguration, key, message)
+            : base(operation, (int)StatusCodes.LCL_NAME_NOT_SET, key, message)
         {
         }
 
         public LocalStoreNameConfigurationException(String operation, string key,
                                                     String message, Exception innerException)
-            : base(operation, (int)StatusCodes.LocalStoreNameConfiguration, key, message,
+            : base(operation, (int)StatusCodes.LCL_NAME_NOT_SET, key, message,
                    innerException)
         {
         }
@@ -985,7 +990,7 @@ namespace Sydavan.Client
         }
 
         public NoActiveRemoteStoreException(String operation, string key)
-            : base(operation, (int)StatusCodes.NoActiveRemoteStore, key,
+            : base(operation, (int)StatusCodes.NO_ACTIVE_REM, key,
                    String.Format(DAStringResources.ERR_NoActiveRemoteStore,
                                         operation, key, null))
         {
@@ -999,13 +1004,13 @@ namespace Sydavan.Client
 
         public NoActiveRemoteStoreException(String operation, string key,
                                                     String message)
-            : base(operation, (int)StatusCodes.NoActiveRemoteStore, key, message)
+            : base(operation, (int)StatusCodes.NO_ACTIVE_REM, key, message)
         {
         }
 
         public NoActiveRemoteStoreException(String operation, string key,
                                                     String message, Exception innerException)
-            : base(operation, (int)StatusCodes.NoActiveRemoteStore, key, message,
+            : base(operation, (int)StatusCodes.NO_ACTIVE_REM, key, message,
                    innerException)
         {
         }
@@ -1028,7 +1033,7 @@ namespace Sydavan.Client
         }
 
         public RemoteStoreAccessException(String operation, string key)
-            : base(operation, (int)StatusCodes.RemoteStoreAccess, key,
+            : base(operation, (int)StatusCodes.CANT_ACCESS_REM, key,
                    String.Format(DAStringResources.ERR_RemoteStoreAccess,
                                         operation, key, null))
         {
@@ -1042,13 +1047,13 @@ namespace Sydavan.Client
 
         public RemoteStoreAccessException(String operation, string key,
                                                     String message)
-            : base(operation, (int)StatusCodes.RemoteStoreAccess, key, message)
+            : base(operation, (int)StatusCodes.CANT_ACCESS_REM, key, message)
         {
         }
 
         public RemoteStoreAccessException(String operation, string key,
                                                     String message, Exception innerException)
-            : base(operation, (int)StatusCodes.RemoteStoreAccess, key, message,
+            : base(operation, (int)StatusCodes.CANT_ACCESS_REM, key, message,
                    innerException)
         {
         }
@@ -1070,7 +1075,7 @@ namespace Sydavan.Client
         }
 
         public StaleDataException(String operation, string key, object staleObj)
-            : base(operation, (int) StatusCodes.DaNoError, key,
+            : base(operation, (int) StatusCodes.DA_NO_ERROR, key,
                    String.Format(DAStringResources.ERR_StaleDataRetrieved, operation, key))
         {
             _staleObj = staleObj;
@@ -1078,7 +1083,7 @@ namespace Sydavan.Client
 
         public StaleDataException(String operation, string key, String message,
                                   object staleObj)
-            : base(operation, (int)StatusCodes.DaNoError, key, message)
+            : base(operation, (int)StatusCodes.DA_NO_ERROR, key, message)
         {
             _staleObj = staleObj;
         }
@@ -1086,7 +1091,7 @@ namespace Sydavan.Client
         public StaleDataException(String operation, string key,
                                   String message, object staleObj,
                                   Exception innerException)
-            : base(operation, (int)StatusCodes.DaNoError, key, message,
+            : base(operation, (int)StatusCodes.DA_NO_ERROR, key, message,
                    innerException)
         {
             _staleObj = staleObj;
@@ -1128,7 +1133,7 @@ namespace Sydavan.Client
         }
 
         public OperationNotImplementedException(String operation, string key)
-            : base(operation, (int)StatusCodes.OperationNotImplemented, key,
+            : base(operation, (int)StatusCodes.NOT_IMPLEMENTED, key,
                    String.Format(DAStringResources.ERR_OperationNotImplemented,
                                         operation, key, null))
         {
@@ -1142,13 +1147,13 @@ namespace Sydavan.Client
 
         public OperationNotImplementedException(String operation, string key,
                                                     String message)
-            : base(operation, (int)StatusCodes.OperationNotImplemented, key, message)
+            : base(operation, (int)StatusCodes.NOT_IMPLEMENTED, key, message)
         {
         }
 
         public OperationNotImplementedException(String operation, string key,
                                                     String message, Exception innerException)
-            : base(operation, (int)StatusCodes.OperationNotImplemented, key, message,
+            : base(operation, (int)StatusCodes.NOT_IMPLEMENTED, key, message,
                    innerException)
         {
         }

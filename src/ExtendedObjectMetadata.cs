@@ -79,7 +79,7 @@ namespace Sydavan.Client
             }
 
             this._preemptionPriority =
-                metadata.allow_lru ? ObjectPreemptionPriority.LeastRecentlyUsed : ObjectPreemptionPriority.None;
+                metadata.allow_lru ? ObjectPreemptionPriority.Normal : ObjectPreemptionPriority.NotRemovable;
 
             // Parent keys are decoded here, before the policy switches, so a length mismatch in
             // the parent tail throws before the remaining fields are read.
@@ -225,7 +225,7 @@ namespace Sydavan.Client
                 sydavanMetadata.timeout = Sosslib.EncodeTimeoutSeconds( Convert.ToUInt32( this.TimeoutTimeSpan.TotalSeconds ) );
             }
             sydavanMetadata.timeout_granularity = (byte) TimeoutGranularity.Second;
-            sydavanMetadata.allow_lru = PreemptionPriority != ObjectPreemptionPriority.None;
+            sydavanMetadata.allow_lru = PreemptionPriority != ObjectPreemptionPriority.NotRemovable;
             sydavanMetadata.allow_repl = this.IsReplicationAllowed;
             sydavanMetadata.backstore_mode = (byte) BackingStoreMode;
             sydavanMetadata.backstore_timeout = Convert.ToUInt32( BackingStoreInterval.TotalSeconds );

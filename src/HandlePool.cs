@@ -10,6 +10,8 @@ namespace Sydavan.Client
     /// </summary>
     internal class HandlePool
     {
+        // upper bound of DataAccessor.ConcurrentRequests (the number of pooled handles)
+        internal const int MaxClientPoolSize = 1024;
         static HandlePool handlePoolInstance;
         int poolSize;
         int inUseCount;

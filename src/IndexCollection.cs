@@ -13,6 +13,17 @@ namespace Sydavan.Client
 		/// Always holds MaxIndexValues slots. Empty slots are null.
 		/// </summary>
 		private IndexValue[] _items;
+
+		/// <summary>
+		/// Invoke op codes: All queries, Node invokes a method, Count counts; Pmi is OR-ed onto Node.
+		/// </summary>
+		internal static class InvokeLocationFlags
+		{
+			internal const uint All = 1;
+			internal const uint Node = 2;
+			internal const uint Count = 4;
+			internal const uint Pmi = 0x80000000;
+		}
 		
 		private void CheckBounds(int index)
 		{

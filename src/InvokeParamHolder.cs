@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
-using Sydavan.Internal;
 using System.Threading;
 
 namespace Sydavan.Client

@@ -1,5 +1,4 @@
 using System;
-using Sydavan.Common;
 
 namespace Sydavan.Client {
 	/// <summary>

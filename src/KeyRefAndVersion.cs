@@ -1,8 +1,6 @@
 using System;
 using System.Web;
 using System.Web.Configuration;
-using Sydavan.Common;
-using Sydavan.Internal;
 
 namespace Sydavan.Client
 {

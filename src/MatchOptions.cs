@@ -14,6 +14,7 @@ namespace Sydavan.Client
         MatchAny, 				//retreive objects matching any of the filters
         MatchAll, 				//retreive objects matching all of the filters
         MatchQuery,				//retrieve objects matching a SOQL (SQL-Like) query expression.
+        None = -1,				//no match mode given; outside the values above.
 	}
 
 }

@@ -67,5 +67,10 @@ namespace Sydavan.Client
 		/// </summary>
 		UpdateObjectTimeout = 0x0200,
 
+		/// <summary>
+		/// Specifies that the update must match the version supplied; cleared when no valid version is given.
+		/// </summary>
+		UseInMemoryVersionVerification = 0x0400,
+
 	}
 }

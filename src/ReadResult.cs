@@ -6,7 +6,7 @@ namespace Sydavan.Client
     /// Contains information about the result of reading a SYDAVAN object.
     /// </summary>
     /// <remarks>
-    /// If <seealso cref="Status"/> is <c>StateServerResult.Ok</c>, if the CachedObject is still valid, use <seealso cref="CachedObject"/>, otherwise use <seealso cref="Bytes"/> to access the serialized data.
+    /// If <seealso cref="Status"/> is <c>StateServerResult.Success</c>, if the CachedObject is still valid, use <seealso cref="CachedObject"/>, otherwise use <seealso cref="Bytes"/> to access the serialized data.
     /// </remarks>
     [Serializable]
     public struct ReadResult
@@ -59,7 +59,7 @@ namespace Sydavan.Client
         }
 
         /// <summary>
-        /// Read status for result. <seealso cref="StateServerResult.OK"/> value indicates success.
+        /// Read status for result. <seealso cref="StateServerResult.Success"/> value indicates success.
         /// </summary>
         public StateServerResult Status { get { return _status; } }
 
@@ -106,7 +106,7 @@ namespace Sydavan.Client
         {
             // Also false for a cached object when the status is not OK, even though CachedObject
             // would still return it.
-            get { return _status == StateServerResult.OK && _resultIsCachedObject; }
+            get { return _status == StateServerResult.Success && _resultIsCachedObject; }
         }
 
         /// <summary>

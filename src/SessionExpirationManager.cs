@@ -37,7 +37,7 @@ namespace Sydavan.Client
 			{
 				throw new ObjectLockedException("read", -112, dataAccessor.ToString());
 			}
-			else if (result.Status != StateServerResult.Ok)
+			else if (result.Status != StateServerResult.Success)
 			{
 				throw new ObjectNotFoundException("read", -109, dataAccessor.ToString());
 			}

@@ -54,6 +54,11 @@ namespace Sydavan.Client
 			return Interlocked.Exchange(ref _sosslibHandle, null);
 		}
 
+		internal uint AsyncContextId
+		{
+			get { return ((SosslibHandle)this).AsyncContextId; }
+		}
+
 		/// <summary>
 		/// Throws HandleNullException once the handle has been detached or disposed.
 		/// </summary>

@@ -90,6 +90,12 @@ namespace Sydavan.Client
         /// </summary>
         private const uint WELL_KNOWN_APP_ID_2 = 0x30000006;
         private const uint WELL_KNOWN_APP_ID_3 = 0x30000008;
+        // the well-known ids of the global (all applications) and InvokeOnce namespaces
+        internal const uint SharedNamespaceId = WELL_KNOWN_APP_ID_2;
+        internal const uint InvokeOnceAppId = WELL_KNOWN_APP_ID_3;
+
+        // largest encoded credentials accepted by Login
+        internal const int MAX_CREDS_SIZE = 1024;
 
         /// <summary>
         /// The mask keeps everything above the low 28 bits. Compared in 64 bits against 0x70000000,

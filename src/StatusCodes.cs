@@ -11,7 +11,7 @@ namespace Sydavan.Client {
 	[ComVisible(true), Guid("41f14d89-2087-4a47-be66-cadd45601ab8")]
     public enum StatusCodes {
         /// <summary>
-        /// Values must match the native library; -113 and -130 and below are not listed.
+        /// Values must match the native library; -130 and below are not listed.
         /// </summary>
         CANT_INIT = -101,
         BAD_HANDLE = -102,
@@ -25,6 +25,7 @@ namespace Sydavan.Client {
         NOT_READING = -110,
         APPNAME_INUSE = -111,
         OBJ_LOCKED = -112,
+        NO_SUCH_APPID = -113,
         LOW_MEM = -114,
         OP_FAILED = -115,
         NOT_LICENSED = -116,
@@ -41,5 +42,6 @@ namespace Sydavan.Client {
         LCL_NAME_NOT_SET = -127,
         PROXY_FOUND = -128,
         NOT_IMPLEMENTED = -129,
+        DA_NO_ERROR = 0,
 	}
 }

@@ -1,16 +1,15 @@
 namespace Sydavan.Client
 {
   /// <summary>
-  /// Returns an int status to native code; the key pointer is only valid for the duration of the
+  /// Returns an int status to native code; the key is only valid for the duration of the
   /// callback.
   /// </summary>
-  internal unsafe delegate int StateServerEventCallbackHandler(SYDAVAN_OBJKEY* key, uint code);
+  internal delegate int StateServerEventCallbackHandler(SydavanObjKey key, uint code);
 
   /// <summary>
-  /// The parameter block is native memory; unsafe pointer access means it must not be kept after
-  /// returning.
+  /// The parameter block is native memory; it must not be kept after returning.
   /// </summary>
-  internal unsafe delegate int StateServerInvokeCallbackHandler(SOSSLIB_INVOKE_PARAMS* invokeParams);
+  internal delegate int StateServerInvokeCallbackHandler(SosslibInvokeParams invokeParams);
 }
 
 namespace Sydavan.Client.HandleUtil

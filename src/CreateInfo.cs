@@ -171,9 +171,7 @@ namespace Sydavan.Client
 
 		private static void StaticInit()
 		{
-			// MaxTimeout is read as seconds here, so the setter limit is 4,194,303 seconds (about
-			// 48.5 days), not the 4,194,303 minutes the summaries describe.
-			maxTimeoutInterval = TimeSpan.FromSeconds(MaxTimeout);
+			maxTimeoutInterval = TimeSpan.FromMinutes(MaxTimeout);
 			defaultBackingStoreInterval = TimeSpan.FromSeconds(240.0);
 			defaultCoherencyInterval = TimeSpan.FromSeconds(240.0);
 			minBackingStoreInterval = TimeSpan.FromSeconds(1.0);

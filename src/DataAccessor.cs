@@ -1528,14 +1528,14 @@ namespace Sydavan.Client
 
 			int retval;
 			uint metadataLength;
-			int verNum;
+			int verNum = 0;
 
 			SosslibPutHelper helper = new SosslibPutHelper(this, createInfo, bytes, offset, count);
 			using(helper)
 			{
 				using(StateServerHandle h = new StateServerHandle())
 				{
-					retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, 0, IntPtr.Zero, helper.ExtendedData, helper.GetCreateFlags(createLocked), helper.GetParams(), (SydavanObjMetadata)null, out metadataLength, out verNum);
+					retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, 0, IntPtr.Zero, helper.ExtendedData, helper.GetCreateFlags(createLocked), helper.GetParams(), (SydavanObjMetadata)null, out metadataLength, ref verNum);
 				}
 			}
 
@@ -1592,14 +1592,14 @@ namespace Sydavan.Client
 
 			int retval;
 			uint metadataLength;
-			int verNum;
+			int verNum = 0;
 
 			SosslibPutHelper helper = new SosslibPutHelper(this, createInfo, bytes, offset, count);
 			using(helper)
 			{
 				using(StateServerHandle h = new StateServerHandle())
 				{
-					retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, 0, IntPtr.Zero, helper.ExtendedData, helper.GetCreateFlags(createLocked), helper.GetParams(), (SydavanObjMetadata)null, out metadataLength, out verNum);
+					retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, 0, IntPtr.Zero, helper.ExtendedData, helper.GetCreateFlags(createLocked), helper.GetParams(), (SydavanObjMetadata)null, out metadataLength, ref verNum);
 				}
 			}
 
@@ -2623,7 +2623,7 @@ namespace Sydavan.Client
 						, helper.GetParams()
 						, helper.GetMetadata()
 						, out metadataLength
-						, out objectVersion
+						, ref objectVersion
 					);
 				}
 			}

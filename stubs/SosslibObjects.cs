@@ -104,9 +104,9 @@ namespace Sydavan.Client
 
         #region Put
 
-        internal static int PutObjExtOpt(SosslibHandle handle, SydavanObjKey key, int lockTicket, IntPtr context, ExtendedData extendedData, uint putFlags, SosslibObjParams objParams, SydavanObjMetadata metadata, out uint resultFlags, out int objectVersion)
+        internal static int PutObjExtOpt(SosslibHandle handle, SydavanObjKey key, int lockTicket, IntPtr context, ExtendedData extendedData, uint putFlags, SosslibObjParams objParams, SydavanObjMetadata metadata, out uint resultFlags, ref int objectVersion)
         {
-            return Put(key, lockTicket, extendedData.Data, extendedData.KeyString, putFlags, objParams, metadata, 0, out resultFlags, out objectVersion);
+            return Put(key, lockTicket, extendedData.Data, extendedData.KeyString, putFlags, objParams, metadata, objectVersion, out resultFlags, out objectVersion);
         }
 
         internal static int PutObjExtOpt(SosslibHandle handle, SydavanObjKey key, int lockTicket, IntPtr context, byte[] bytes, uint offset, uint count, uint putFlags, SosslibObjParams objParams, SydavanObjMetadata metadata, out uint resultFlags, out int objectVersion)
@@ -119,8 +119,8 @@ namespace Sydavan.Client
 
         /// <summary>
         /// Put flags: 1 must not exist, 2 must exist, 4 lock on create, 8 update under the lock,
-        /// 16 unlock after the update, 0x20 update only if the version is the same. Answers the
-        /// lock ticket for a create that locks, 1 otherwise; result flag 1 means created.
+        /// 16 unlock after the update, 0x20 update only an existing object of the same version.
+        /// Answers the lock ticket for a create that locks, 1 otherwise; result flag 1 means created.
         /// </summary>
         private static int Put(SydavanObjKey key, int lockTicket, byte[] data, string keyString, uint putFlags, SosslibObjParams objParams, SydavanObjMetadata metadata, int version, out uint resultFlags, out int objectVersion)
         {
@@ -131,7 +131,7 @@ namespace Sydavan.Client
                 StoredObject o = Find(key);
                 if (o == null)
                 {
-                    if ((putFlags & 2u) != 0)
+                    if ((putFlags & 0x22u) != 0)
                         return OBJ_NOT_FOUND;
                     o = new StoredObject { Key = new SydavanObjKey(key), KeyString = keyString, CreateTime = Now() };
                     SetParams(o, objParams);

@@ -173,9 +173,9 @@ namespace Sydavan.Client
 		{
 			byte[] stringBytes = Encoding.Unicode.GetBytes(s);
 			// Round-robin over the hasher stripes spreads concurrent callers across separate
-			// locks; Interlocked keeps the rover consistent and its wrap to negative is passed on
-			// to the partitioner unchanged.
-			LockableHashAlgorithm lockableHasher = _hashAlgorithmPartitions.GetPartition(Interlocked.Increment(ref _hashAlgorithmRover));
+			// locks; Interlocked keeps the rover consistent and the sign bit is masked off, as the
+			// partitioner needs a non-negative value once the rover wraps.
+			LockableHashAlgorithm lockableHasher = _hashAlgorithmPartitions.GetPartition(Interlocked.Increment(ref _hashAlgorithmRover) & int.MaxValue);
 			bool lockTaken = false;
 			try
 			{

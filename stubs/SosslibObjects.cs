@@ -135,6 +135,7 @@ namespace Sydavan.Client
                         return OBJ_NOT_FOUND;
                     o = new StoredObject { Key = new SydavanObjKey(key), KeyString = keyString, CreateTime = Now() };
                     SetParams(o, objParams);
+                    o.RestartTimeout();
                     objects[Id(key)] = o;
                     resultFlags = 1;
                 }

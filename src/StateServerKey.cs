@@ -1077,6 +1077,7 @@ namespace Sydavan.Client
             Init(appId, tmpKey, null, null);
             // Session keys are stored unhashed so the same inputs always address the same object.
             Key.flags |= SYDAVAN_OBJ_FLAG_NOT_HASHED;  
+            IsSessionKey = true;
             if (isChunk) 
             {
                 Key.flags |= SYDAVAN_OBJ_FLAG_SESSION_CHUNK;

@@ -1076,6 +1076,8 @@ namespace Sydavan.Client
             ObjectExpiredEventArgs e = new ObjectExpiredEventArgs(key, eventCode);
             localObjectExpired(null, e);
 
+            if (e.ObjectDisposition == ObjectDisposition.Remove)
+                objectCache.Remove(key);
             return e.ObjectDisposition;
         }
 		#region Internal properties

@@ -86,6 +86,8 @@ namespace Sydavan.Client
             SessionExpiredEventArgs e = new SessionExpiredEventArgs(key, eventCode);
             localSessionExpired(null, e);
 
+            if (e.ObjectDisposition == ObjectDisposition.Remove)
+                ClientCache.Instance.Remove(key);
             return e.ObjectDisposition;
         }
     }

@@ -138,6 +138,34 @@ public class EventTests
     }
 
     [Fact]
+    public void RemoveDropsTheCachedCopy()
+    {
+        var ns = NewNamespace();
+        var key = ns.CreateKey(Guid.NewGuid());
+        var cached = DataAccessor.CreateDataAccessor(key, false);
+        cached.Create(OneSecond(), "old", new byte[] { 1 }, 0, 1, false);
+        var removed = new ManualResetEventSlim();
+        ObjectExpiredEventHandler handler = (s, e) =>
+        {
+            if (e.Key == key) removed.Set();
+        };
+        DataAccessor.ObjectExpired += handler;
+        try
+        {
+            Assert.True(removed.Wait(Wait));
+            Assert.True(GoneSoon(cached));
+        }
+        finally
+        {
+            DataAccessor.ObjectExpired -= handler;
+        }
+        DataAccessor.CreateDataAccessor(key, false).Create(new CreateInfo(), new byte[] { 2 }, 0, 1, false);
+        var result = cached.Read(ReadOptions.ReturnCachedObjectIfValid);
+        Assert.False(result.IsCachedObjectValid);
+        Assert.Equal(new byte[] { 2 }, result.Bytes);
+    }
+
+    [Fact]
     public void UnsubscribingStopsTheEvents()
     {
         var ns = NewNamespace();

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Web.SessionState;
@@ -134,6 +135,13 @@ public class SessionTests
             SessionAccessor.SessionExpired -= handler;
         }
 
+        // Removed at expiry, so a new session under the same key is not taken for the cached one.
+        var watch = Stopwatch.StartNew();
+        while (accessor.Read(ReadOptions.ObjectMayNotExist).Status == StateServerResult.Success && watch.Elapsed < Wait)
+            Thread.Sleep(20);
+        byte[] newBytes = Serialize(NewSession("name", "new"));
+        accessor.Create(new CreateInfo(), newBytes, 0, newBytes.Length, false);
+        Assert.False(accessor.Read(ReadOptions.ReturnCachedObjectIfValid).IsCachedObjectValid);
     }
 
     [Fact]

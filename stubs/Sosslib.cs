@@ -268,9 +268,7 @@ namespace Sydavan.Client
 
         internal static int RemoveObjExtAsync(SosslibHandle handle, SydavanObjKey key, int lockTicket, uint removeFlags, int version, IntPtr cookie)
         {
-            return RunAsync(cookie, results => lockTicket != 0
-                ? RemoveLockedObj(handle, key, lockTicket, IntPtr.Zero)
-                : RemoveObjExt(handle, key, removeFlags, version, IntPtr.Zero));
+            return RunAsync(cookie, results => RemoveKey(key, lockTicket, removeFlags, version));
         }
 
         internal static int LockObjAsync(SosslibHandle handle, SydavanObjKey key, int lockTicket, IntPtr cookie)

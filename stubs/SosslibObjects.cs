@@ -84,6 +84,18 @@ namespace Sydavan.Client
             return objects.TryGetValue(Id(key), out o) ? o : null;
         }
 
+        /// <summary>
+        /// Finds the object of a call made under a lock ticket: the status to answer when it is
+        /// missing or another holder has it locked, 0 otherwise.
+        /// </summary>
+        private static int Locate(SydavanObjKey key, int lockTicket, out StoredObject o)
+        {
+            o = Find(key);
+            if (o == null)
+                return OBJ_NOT_FOUND;
+            return o.IsLockedAgainst(lockTicket) ? OBJ_LOCKED : 0;
+        }
+
         private static uint Now()
         {
             return (uint)(DateTime.UtcNow - Epoch).TotalSeconds;
@@ -218,11 +230,10 @@ namespace Sydavan.Client
         {
             lock (store)
             {
-                StoredObject o = Find(key);
-                if (o == null)
-                    return OBJ_NOT_FOUND;
-                if (o.IsLockedAgainst(lockTicket))
-                    return OBJ_LOCKED;
+                StoredObject o;
+                int status = Locate(key, lockTicket, out o);
+                if (status != 0)
+                    return status;
                 bytesToRead = Read(handle, o);
                 return Lock(o);
             }
@@ -326,11 +337,10 @@ namespace Sydavan.Client
         {
             lock (store)
             {
-                StoredObject o = Find(key);
-                if (o == null)
-                    return OBJ_NOT_FOUND;
-                if (o.IsLockedAgainst(lockTicket))
-                    return OBJ_LOCKED;
+                StoredObject o;
+                int status = Locate(key, lockTicket, out o);
+                if (status != 0)
+                    return status;
                 return Lock(o);
             }
         }
@@ -339,11 +349,10 @@ namespace Sydavan.Client
         {
             lock (store)
             {
-                StoredObject o = Find(key);
-                if (o == null)
-                    return OBJ_NOT_FOUND;
-                if (o.IsLockedAgainst(lockTicket))
-                    return OBJ_LOCKED;
+                StoredObject o;
+                int status = Locate(key, lockTicket, out o);
+                if (status != 0)
+                    return status;
                 o.LockTicket = 0;
                 return OK;
             }
@@ -361,11 +370,10 @@ namespace Sydavan.Client
         {
             lock (store)
             {
-                StoredObject o = Find(key);
-                if (o == null)
-                    return OBJ_NOT_FOUND;
-                if (o.IsLockedAgainst(lockTicket))
-                    return OBJ_LOCKED;
+                StoredObject o;
+                int status = Locate(key, lockTicket, out o);
+                if (status != 0)
+                    return status;
                 SetIndexes(o, metadata);
                 if ((flags & (uint)PutOptions.UpdateObjectTimeout) != 0)
                 {
@@ -387,36 +395,29 @@ namespace Sydavan.Client
             return RemoveObjExt(handle, key, 0, 0, context);
         }
 
-        /// <summary>
-        /// Remove flag 2: only if the version is the same.
-        /// </summary>
         internal static int RemoveObjExt(SosslibHandle handle, SydavanObjKey key, uint removeFlags, int version, IntPtr context)
         {
-            StoredObject o;
-            lock (store)
-            {
-                o = Find(key);
-                if (o == null)
-                    return OBJ_NOT_FOUND;
-                if (o.IsLockedAgainst(0))
-                    return OBJ_LOCKED;
-                if ((removeFlags & 2u) != 0 && version != o.Version)
-                    return VERSION_MISMATCH;
-            }
-            Remove(o);
-            return OK;
+            return RemoveKey(key, 0, removeFlags, version);
         }
 
         internal static int RemoveLockedObj(SosslibHandle handle, SydavanObjKey key, int lockTicket, IntPtr context)
         {
+            return RemoveKey(key, lockTicket, 0, 0);
+        }
+
+        /// <summary>
+        /// Remove flag 2: only if the version is the same.
+        /// </summary>
+        private static int RemoveKey(SydavanObjKey key, int lockTicket, uint removeFlags, int version)
+        {
             StoredObject o;
             lock (store)
             {
-                o = Find(key);
-                if (o == null)
-                    return OBJ_NOT_FOUND;
-                if (o.IsLockedAgainst(lockTicket))
-                    return OBJ_LOCKED;
+                int status = Locate(key, lockTicket, out o);
+                if (status != 0)
+                    return status;
+                if ((removeFlags & 2u) != 0 && version != o.Version)
+                    return VERSION_MISMATCH;
             }
             Remove(o);
             return OK;

@@ -106,12 +106,6 @@ namespace Sydavan.Client
             return hash;
         }
 
-        public override bool Equals(object obj)
-        {
-            SydavanObjKey other = obj as SydavanObjKey;
-            return (object)other != null && SydavanKey.ObjkeyIsEq(this, other);
-        }
-
         public void Dispose()
         {
         }

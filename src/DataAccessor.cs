@@ -1050,12 +1050,14 @@ namespace Sydavan.Client
                 case StateServerEventCode.StopInvocationGrid:
                 case StateServerEventCode.SignalInvocationGrid:
                 case StateServerEventCode.SignalMetaInvocationGrid:
-                    if (key.IsSessionKey)
-                    {
-                        return SessionAccessor.RaiseSessionExpiredEvent(key, eventCode);
-                    }
+                    ObjectDisposition disposition = key.IsSessionKey
+                        ? SessionAccessor.RaiseSessionExpiredEvent(key, eventCode)
+                        : RaiseObjectExpiredEvent(key, eventCode);
 
-                    return RaiseObjectExpiredEvent(key, eventCode);
+                    // Remove also drops the client cache's copy of the object.
+                    if (disposition == ObjectDisposition.Remove)
+                        objectCache.Remove(key);
+                    return disposition;
                 default:
                     break;
             }
@@ -1076,8 +1078,6 @@ namespace Sydavan.Client
             ObjectExpiredEventArgs e = new ObjectExpiredEventArgs(key, eventCode);
             localObjectExpired(null, e);
 
-            if (e.ObjectDisposition == ObjectDisposition.Remove)
-                objectCache.Remove(key);
             return e.ObjectDisposition;
         }
 		#region Internal properties

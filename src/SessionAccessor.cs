@@ -86,8 +86,6 @@ namespace Sydavan.Client
             SessionExpiredEventArgs e = new SessionExpiredEventArgs(key, eventCode);
             localSessionExpired(null, e);
 
-            if (e.ObjectDisposition == ObjectDisposition.Remove)
-                ClientCache.Instance.Remove(key);
             return e.ObjectDisposition;
         }
     }

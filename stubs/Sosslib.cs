@@ -18,11 +18,10 @@ namespace Sydavan.Client
 
         private static readonly Dictionary<MAppDomainID, StateServerEventCallbackHandler> eventCallbacks =
             new Dictionary<MAppDomainID, StateServerEventCallbackHandler>();
-        private static readonly Dictionary<MAppDomainID, StateServerInvokeCallbackHandler> invokeCallbacks =
-            new Dictionary<MAppDomainID, StateServerInvokeCallbackHandler>();
         private static readonly Dictionary<IntPtr, Action<int, AsyncCallbackArgs>> asyncCallbacks =
             new Dictionary<IntPtr, Action<int, AsyncCallbackArgs>>();
         private static readonly HashSet<IntPtr> canceledCookies = new HashSet<IntPtr>();
+        private static int threadsInCallbacks;
 
         #region Initialization and callback registration
 
@@ -63,24 +62,40 @@ namespace Sydavan.Client
                 eventCallbacks.Remove(appDomainId);
         }
 
+        /// <summary>
+        /// The stand-in starts no invocations, so an invoke callback is never called.
+        /// </summary>
         internal static void RegisterInvokeCallback(MAppDomainID appDomainId, StateServerInvokeCallbackHandler callback)
         {
-            lock (invokeCallbacks)
-                invokeCallbacks[appDomainId] = callback;
         }
 
         internal static void UnRegisterInvokeCallback(MAppDomainID appDomainId, StateServerInvokeCallbackHandler callback)
         {
-            lock (invokeCallbacks)
-                invokeCallbacks.Remove(appDomainId);
         }
 
         /// <summary>
-        /// Callbacks run on the store's timer thread or on the calling thread, which the caller
-        /// of this function does not hold; there is nothing to wait for.
+        /// Waits until no thread (the expiry timer, the thread-pool calls or a caller's own) is
+        /// inside a registered event or asynchronous callback.
         /// </summary>
         internal static void WaitUntilNoThreadsInManagedCallbacks(MAppDomainID appDomainId)
         {
+            SpinWait.SpinUntil(() => Volatile.Read(ref threadsInCallbacks) == 0);
+        }
+
+        /// <summary>
+        /// Calls into a registered callback, counted for WaitUntilNoThreadsInManagedCallbacks.
+        /// </summary>
+        private static int InCallback(Func<int> call)
+        {
+            Interlocked.Increment(ref threadsInCallbacks);
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                Interlocked.Decrement(ref threadsInCallbacks);
+            }
         }
 
         /// <summary>
@@ -97,7 +112,7 @@ namespace Sydavan.Client
             }
             if (callback == null)
                 return (int)ObjectDisposition.NotHandled;
-            return callback(new SydavanObjKey(key), (uint)code);
+            return InCallback(() => callback(new SydavanObjKey(key), (uint)code));
         }
 
         #endregion
@@ -106,7 +121,7 @@ namespace Sydavan.Client
 
         internal static SosslibHandle OpenExt(MAppDomainID poolId)
         {
-            return new SosslibHandle(poolId);
+            return new SosslibHandle();
         }
 
         internal static void Close(SosslibHandle handle)
@@ -203,7 +218,11 @@ namespace Sydavan.Client
                     if (canceledCookies.Remove(cookie))
                         status = CANCELED;
                 }
-                callback(status, new AsyncCallbackArgs(results.LockTicket, results.VersionNumber, results.ResultFlags, results.BytesRead));
+                InCallback(() =>
+                {
+                    callback(status, new AsyncCallbackArgs(results.LockTicket, results.VersionNumber, results.ResultFlags, results.BytesRead));
+                    return 0;
+                });
             });
             return OK;
         }
@@ -220,6 +239,8 @@ namespace Sydavan.Client
         {
             return RunAsync(cookie, results =>
             {
+                results.LockTicket = handle.PendingLockTicket;
+                results.VersionNumber = handle.PendingVersion;
                 int status = GetReadData(handle, buffer.GetBytes(), size);
                 results.BytesRead = status > 0 ? size : 0;
                 return status;
@@ -237,10 +258,15 @@ namespace Sydavan.Client
                 results.VersionNumber = (uint)version;
                 results.ResultFlags = resultFlags;
                 results.BytesRead = bytesToRead;
+                handle.PendingLockTicket = results.LockTicket;
+                handle.PendingVersion = results.VersionNumber;
                 return status;
             });
         }
 
+        /// <summary>
+        /// Answers 1 on success; a lock's ticket comes in the callback's arguments.
+        /// </summary>
         internal static int ReadMetadataExtAsync(SosslibHandle handle, SydavanObjKey key, int lockTicket, IntPtr cookie, uint readFlags)
         {
             return RunAsync(cookie, results =>
@@ -250,7 +276,9 @@ namespace Sydavan.Client
                 results.LockTicket = (readFlags & 1u) != 0 && status > 0 ? (uint)status : 0;
                 results.ResultFlags = resultFlags;
                 results.BytesRead = size;
-                return status;
+                handle.PendingLockTicket = results.LockTicket;
+                handle.PendingVersion = 0;
+                return status > 0 ? OK : status;
             });
         }
 
@@ -260,7 +288,10 @@ namespace Sydavan.Client
             {
                 int version;
                 int status = Put(key, lockTicket, extendedData.Data, extendedData.KeyString, putFlags, objParams, metadata, objectVersion, out results.ResultFlags, out version);
-                results.LockTicket = status > 0 && (putFlags & 4u) != 0 ? (uint)status : 0;
+                if (status > 0 && (putFlags & 4u) != 0)
+                    results.LockTicket = (uint)status;
+                else if (status > 0 && (putFlags & 8u) != 0)
+                    results.LockTicket = (uint)lockTicket;
                 results.VersionNumber = (uint)version;
                 return status;
             });

@@ -8,13 +8,10 @@ namespace Sydavan.Client
     {
         private static int _lastId;
 
-        internal SosslibHandle(MAppDomainID poolId)
+        internal SosslibHandle()
         {
-            PoolId = poolId;
             AsyncContextId = (uint)Interlocked.Increment(ref _lastId);
         }
-
-        internal MAppDomainID PoolId { get; private set; }
 
         internal uint AsyncContextId { get; private set; }
 
@@ -23,6 +20,12 @@ namespace Sydavan.Client
         /// drops it.
         /// </summary>
         internal byte[] PendingData;
+
+        /// <summary>
+        /// The lock ticket and version of the asynchronous read that left PendingData, which
+        /// GetReadDataAsync reports.
+        /// </summary>
+        internal uint PendingLockTicket, PendingVersion;
 
         internal bool IsClosed;
     }

@@ -16,6 +16,7 @@ namespace Sydavan.Client
         private const int OBJ_LOCKED = (int)StatusCodes.OBJ_LOCKED;
         private const int VERSION_MISMATCH = (int)StatusCodes.VERSION_MISMATCH;
         private const int NOT_IMPLEMENTED = (int)StatusCodes.NOT_IMPLEMENTED;
+        private const int OBJ_READING = (int)StatusCodes.OBJ_READING;
         private const uint SecondsFlag = 0x80000000;
         private static readonly TimeSpan LockTimeout = TimeSpan.FromSeconds(30);
         private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
@@ -23,6 +24,7 @@ namespace Sydavan.Client
         private static readonly object store = new object();
         private static readonly Dictionary<string, StoredObject> objects = new Dictionary<string, StoredObject>();
         private static readonly HashSet<uint> eventApps = new HashSet<uint>();
+        private static readonly Dictionary<string, bool> pollLoads = new Dictionary<string, bool>();
         private static int lastLockTicket = 1000;
         private static Timer timer;
 
@@ -41,7 +43,7 @@ namespace Sydavan.Client
             internal bool AllowRemote;
             internal byte BackstoreMode;
             internal uint BackstoreTimeout;
-            internal DateTime NextStore = DateTime.MaxValue;
+            internal DateTime NextBackstoreEvent = DateTime.MaxValue;
             internal byte CoherencyPolicy;
             internal uint CoherencyTimeout;
             internal SydavanObjKey[] Parents = new SydavanObjKey[0];
@@ -131,7 +133,8 @@ namespace Sydavan.Client
 
         /// <summary>
         /// Put flags: 1 must not exist, 2 must exist, 4 lock on create, 8 update under the lock,
-        /// 16 unlock after the update, 0x20 update only an existing object of the same version.
+        /// 16 unlock after the update, 0x20 update only an existing object of the same version,
+        /// 0x200 take the timeout of an existing object from the parameters.
         /// Answers the lock ticket for a create that locks, 1 otherwise; result flag 1 means created.
         /// </summary>
         private static int Put(SydavanObjKey key, int lockTicket, byte[] data, string keyString, uint putFlags, SosslibObjParams objParams, SydavanObjMetadata metadata, int version, out uint resultFlags, out int objectVersion)
@@ -159,6 +162,11 @@ namespace Sydavan.Client
                         return OBJ_LOCKED;
                     if ((putFlags & 0x20u) != 0 && version != o.Version)
                         return VERSION_MISMATCH;
+                    if ((putFlags & (uint)PutOptions.UpdateObjectTimeout) != 0 && objParams != null)
+                    {
+                        o.TimeoutSeconds = DecodeTimeout(objParams.timeout);
+                        o.RestartTimeout();
+                    }
                     o.Updates++;
                     if ((putFlags & 16u) != 0)
                         o.LockTicket = 0;
@@ -195,8 +203,8 @@ namespace Sydavan.Client
                 o.CoherencyPolicy = ext.coherency_policy;
                 o.CoherencyTimeout = ext.coherency_timeout;
                 o.AllowRemote = ext.allow_remote;
-                if (o.BackstoreMode == (byte)BackingStoreAsyncPolicy.WriteBehind)
-                    o.NextStore = DateTime.UtcNow.AddSeconds(o.BackstoreTimeout);
+                if (o.BackstoreMode != (byte)BackingStoreAsyncPolicy.None)
+                    o.NextBackstoreEvent = DateTime.UtcNow.AddSeconds(o.BackstoreTimeout);
             }
         }
 
@@ -216,6 +224,7 @@ namespace Sydavan.Client
 
         internal static int ReadObj(SosslibHandle handle, SydavanObjKey key, IntPtr context, ref uint bytesToRead)
         {
+            ReadThrough(key, false, false);
             lock (store)
             {
                 StoredObject o = Find(key);
@@ -228,6 +237,7 @@ namespace Sydavan.Client
 
         internal static int ReadAndLockObj(SosslibHandle handle, SydavanObjKey key, int lockTicket, IntPtr context, ref uint bytesToRead)
         {
+            ReadThrough(key, false, false);
             lock (store)
             {
                 StoredObject o;
@@ -237,6 +247,45 @@ namespace Sydavan.Client
                 bytesToRead = Read(handle, o);
                 return Lock(o);
             }
+        }
+
+        /// <summary>
+        /// Read-through ahead of a read in an app with read-through on: a missing object, or any
+        /// with force, is first offered LoadFromBackingStore. With poll, a missing object's load
+        /// runs on the thread pool, one at a time per key: the reads answer OBJ_READING until it
+        /// is done, then the next one answers from the store. Returns 0 when the read goes on.
+        /// </summary>
+        private static int ReadThrough(SydavanObjKey key, bool force, bool poll)
+        {
+            string id = Id(key);
+            lock (store)
+            {
+                if (!IsReadThrough(key.app_id))
+                    return 0;
+                bool inProgress;
+                if (poll && pollLoads.TryGetValue(id, out inProgress))
+                {
+                    if (!inProgress)
+                        pollLoads.Remove(id);
+                    return inProgress ? OBJ_READING : 0;
+                }
+                if (objects.ContainsKey(id) && !force)
+                    return 0;
+                if (poll && !objects.ContainsKey(id))
+                {
+                    SydavanObjKey loadKey = new SydavanObjKey(key);
+                    pollLoads[id] = true;
+                    ThreadPool.QueueUserWorkItem(state =>
+                    {
+                        Offer(loadKey, StateServerEventCode.LoadFromBackingStore);
+                        lock (store)
+                            pollLoads[id] = false;
+                    });
+                    return OBJ_READING;
+                }
+            }
+            Offer(key, StateServerEventCode.LoadFromBackingStore);
+            return 0;
         }
 
         private static uint Read(SosslibHandle handle, StoredObject o)
@@ -255,8 +304,9 @@ namespace Sydavan.Client
             resultFlags = 0;
             if ((readFlags & 16u) != 0)
                 return RemoteOnlyRead(key.app_id);
-            if ((readFlags & 32u) != 0 && IsReadThrough(key.app_id))
-                RaiseEvent(key, StateServerEventCode.LoadFromBackingStore);
+            int loadStatus = ReadThrough(key, (readFlags & 32u) != 0, (readFlags & 2u) != 0);
+            if (loadStatus != 0)
+                return loadStatus;
             lock (store)
             {
                 StoredObject o = Find(key);
@@ -315,10 +365,10 @@ namespace Sydavan.Client
             metadata.param0 = o.Reads;
             metadata.param1 = o.Updates;
             metadata.num_parents = (ushort)o.Parents.Length;
-            for (int i = 0; i < Math.Min(o.Parents.Length, metadata.parent_list.Length); i++)
+            for (int i = 0; i < o.Parents.Length; i++)
                 metadata.parent_list[i] = o.Parents[i];
             metadata.index_spec = o.Indexes.index_spec;
-            return metadata.GetBytes(o.Parents.Skip(metadata.parent_list.Length).ToArray());
+            return metadata.GetBytes(new SydavanObjKey[0]);
         }
 
         #endregion
@@ -341,6 +391,7 @@ namespace Sydavan.Client
                 int status = Locate(key, lockTicket, out o);
                 if (status != 0)
                     return status;
+                o.Touch(false);
                 return Lock(o);
             }
         }
@@ -353,6 +404,7 @@ namespace Sydavan.Client
                 int status = Locate(key, lockTicket, out o);
                 if (status != 0)
                     return status;
+                o.Touch(false);
                 o.LockTicket = 0;
                 return OK;
             }
@@ -406,11 +458,13 @@ namespace Sydavan.Client
         }
 
         /// <summary>
-        /// Remove flag 2: only if the version is the same.
+        /// Remove flag 2: only if the version is the same. In an app with write-through on, the
+        /// removed object is offered EraseFromBackingStore.
         /// </summary>
         private static int RemoveKey(SydavanObjKey key, int lockTicket, uint removeFlags, int version)
         {
             StoredObject o;
+            List<StoredObject> dependents;
             lock (store)
             {
                 int status = Locate(key, lockTicket, out o);
@@ -418,8 +472,11 @@ namespace Sydavan.Client
                     return status;
                 if ((removeFlags & 2u) != 0 && version != o.Version)
                     return VERSION_MISMATCH;
+                dependents = Unlink(o);
             }
-            Remove(o);
+            if (IsWriteThrough(key.app_id))
+                Offer(o.Key, StateServerEventCode.EraseFromBackingStore);
+            RemoveDependents(dependents);
             return OK;
         }
 
@@ -431,16 +488,28 @@ namespace Sydavan.Client
         {
             List<StoredObject> dependents;
             lock (store)
-            {
-                StoredObject current;
-                if (!objects.TryGetValue(Id(o.Key), out current) || current != o)
-                    return;
-                objects.Remove(Id(o.Key));
-                dependents = objects.Values.Where(d => d.Parents.Any(p => SydavanKey.ObjkeyIsEq(p, o.Key))).ToList();
-            }
+                dependents = Unlink(o);
+            RemoveDependents(dependents);
+        }
+
+        /// <summary>
+        /// Takes an object out of the store, under the store lock; returns its dependents, or
+        /// none when it is no longer there.
+        /// </summary>
+        private static List<StoredObject> Unlink(StoredObject o)
+        {
+            StoredObject current;
+            if (!objects.TryGetValue(Id(o.Key), out current) || current != o)
+                return new List<StoredObject>();
+            objects.Remove(Id(o.Key));
+            return objects.Values.Where(d => d.Parents.Any(p => SydavanKey.ObjkeyIsEq(p, o.Key))).ToList();
+        }
+
+        private static void RemoveDependents(List<StoredObject> dependents)
+        {
             foreach (StoredObject dependent in dependents)
             {
-                if (!Offer(dependent, StateServerEventCode.Dependency))
+                if (!Offer(dependent.Key, StateServerEventCode.Dependency))
                     Remove(dependent);
             }
         }
@@ -449,12 +518,12 @@ namespace Sydavan.Client
         /// Offers an event to the callback when the object's app has event handling started;
         /// true when the answer is Save.
         /// </summary>
-        private static bool Offer(StoredObject o, StateServerEventCode code)
+        private static bool Offer(SydavanObjKey key, StateServerEventCode code)
         {
             bool started;
             lock (store)
-                started = eventApps.Contains(o.Key.app_id);
-            return started && RaiseEvent(o.Key, code) == (int)ObjectDisposition.Save;
+                started = eventApps.Contains(key.app_id);
+            return started && RaiseEvent(key, code) == (int)ObjectDisposition.Save;
         }
 
         internal static int StartAppEventHandling(SosslibHandle handle, uint appId)
@@ -488,7 +557,8 @@ namespace Sydavan.Client
 
         /// <summary>
         /// Ends locks whose holder never released them, removes objects whose timeout has run out
-        /// unless the event callback saves them, and raises the write-behind events.
+        /// unless the event callback saves them, and raises the write-behind and refresh-ahead
+        /// events.
         /// </summary>
         private static void Expire()
         {
@@ -497,22 +567,29 @@ namespace Sydavan.Client
             try
             {
                 DateTime now = DateTime.UtcNow;
-                List<StoredObject> expired, toStore;
+                List<StoredObject> expired, due;
                 lock (store)
                 {
                     foreach (StoredObject o in objects.Values)
                         if (o.LockTicket != 0 && o.LockExpires <= now)
                             o.LockTicket = 0;
                     expired = objects.Values.Where(o => o.Expires <= now).ToList();
-                    toStore = objects.Values.Where(o => o.NextStore <= now && IsWriteBehind(o.Key.app_id)).ToList();
-                    foreach (StoredObject o in toStore)
-                        o.NextStore = now.AddSeconds(Math.Max(1u, o.BackstoreTimeout));
+                    due = objects.Values.Where(o => o.NextBackstoreEvent <= now && (o.BackstoreMode == (byte)BackingStoreAsyncPolicy.WriteBehind
+                        ? IsWriteThrough(o.Key.app_id) : IsReadThrough(o.Key.app_id))).ToList();
+                    foreach (StoredObject o in due)
+                        o.NextBackstoreEvent = now.AddSeconds(Math.Max(1u, o.BackstoreTimeout));
                 }
-                foreach (StoredObject o in toStore)
-                    Offer(o, StateServerEventCode.StoreInBackingStore);
+                foreach (StoredObject o in due)
+                    Offer(o.Key, o.BackstoreMode == (byte)BackingStoreAsyncPolicy.WriteBehind
+                        ? StateServerEventCode.StoreInBackingStore : StateServerEventCode.LoadFromBackingStore);
                 foreach (StoredObject o in expired)
                 {
-                    if (Offer(o, StateServerEventCode.ObjectTimeout))
+                    lock (store)
+                    {
+                        if (o.Expires > DateTime.UtcNow)
+                            continue;
+                    }
+                    if (Offer(o.Key, StateServerEventCode.ObjectTimeout))
                     {
                         lock (store)
                             o.RestartTimeout();

@@ -19,9 +19,8 @@ namespace Sydavan.Client
         private static readonly Dictionary<string, uint> appIds = new Dictionary<string, uint>();
         private static readonly Dictionary<uint, string> appNames = new Dictionary<uint, string>();
         private static readonly Dictionary<uint, bool[]> backingStoreModes = new Dictionary<uint, bool[]>();
-        private static readonly Dictionary<uint, string[]> remoteStores = new Dictionary<uint, string[]>();
+        private static readonly HashSet<uint> remoteStoreApps = new HashSet<uint>();
         private static readonly HashSet<uint> logins = new HashSet<uint>();
-        private static string logString;
 
         #region App names
 
@@ -72,7 +71,7 @@ namespace Sydavan.Client
         internal static int SetAppBackingStoreMode(uint appId, bool enableReadThrough, bool enableWriteThrough, bool backingStoreAdapterPresent)
         {
             lock (backingStoreModes)
-                backingStoreModes[appId] = new bool[] { enableReadThrough, enableWriteThrough, backingStoreAdapterPresent };
+                backingStoreModes[appId] = new bool[] { enableReadThrough, enableWriteThrough };
             return OK;
         }
 
@@ -83,7 +82,7 @@ namespace Sydavan.Client
                 return backingStoreModes.TryGetValue(appId, out modes) && modes[0];
         }
 
-        private static bool IsWriteBehind(uint appId)
+        private static bool IsWriteThrough(uint appId)
         {
             bool[] modes;
             lock (backingStoreModes)
@@ -92,12 +91,12 @@ namespace Sydavan.Client
 
         internal static int SetAppRemstoreAccess(SosslibHandle handle, uint appId, bool enable, uint count, string[] remoteStoreNames)
         {
-            lock (remoteStores)
+            lock (remoteStoreApps)
             {
                 if (enable)
-                    remoteStores[appId] = (string[])remoteStoreNames.Clone();
+                    remoteStoreApps.Add(appId);
                 else
-                    remoteStores.Remove(appId);
+                    remoteStoreApps.Remove(appId);
             }
             return OK;
         }
@@ -108,8 +107,8 @@ namespace Sydavan.Client
         /// </summary>
         private static int RemoteOnlyRead(uint appId)
         {
-            lock (remoteStores)
-                return remoteStores.ContainsKey(appId) ? CANT_ACCESS_REM : NO_ACTIVE_REM;
+            lock (remoteStoreApps)
+                return remoteStoreApps.Contains(appId) ? CANT_ACCESS_REM : NO_ACTIVE_REM;
         }
 
         #endregion
@@ -188,15 +187,16 @@ namespace Sydavan.Client
             return ((StatusCodes)statusCode).ToString().Replace('_', ' ').ToLowerInvariant();
         }
 
+        /// <summary>
+        /// The stand-in writes no log, so the string is not kept.
+        /// </summary>
         internal static int SetLogstr(string format, uint length)
         {
-            logString = format.Substring(0, (int)length);
             return OK;
         }
 
         internal static void ClearLogstr()
         {
-            logString = null;
         }
 
         #endregion

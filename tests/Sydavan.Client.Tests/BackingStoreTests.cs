@@ -41,6 +41,79 @@ public class BackingStoreTests
     }
 
     [Fact]
+    public void ReadOfAMissingObjectLoadsItThroughTheHandler()
+    {
+        var ns = NewNamespace();
+        ns.SetBackingStoreMode(true, false, true);
+        var plain = DataAccessor.CreateDataAccessor(ns.CreateKey(Guid.NewGuid()), false);
+        var polled = DataAccessor.CreateDataAccessor(ns.CreateKey(Guid.NewGuid()), false);
+        ObjectExpiredEventHandler handler = (s, e) =>
+        {
+            if ((e.Key == plain.Key || e.Key == polled.Key) && e.EventCode == StateServerEventCode.LoadFromBackingStore)
+                e.DataAccessor.Create(new CreateInfo(), new byte[] { 7 }, 0, 1, false);
+        };
+        DataAccessor.ObjectExpired += handler;
+        try
+        {
+            Assert.Equal(new byte[] { 7 }, plain.Read(false));
+
+            Assert.Throws<ReadThroughPendingException>(() => polled.Read(ReadOptions.ReadThroughPoll));
+            DateTime deadline = DateTime.UtcNow + Wait;
+            byte[] bytes = null;
+            while (bytes == null)
+            {
+                try { bytes = polled.Read(ReadOptions.ReadThroughPoll).Bytes; }
+                catch (ReadThroughPendingException) when (DateTime.UtcNow < deadline) { Thread.Sleep(50); }
+            }
+            Assert.Equal(new byte[] { 7 }, bytes);
+        }
+        finally
+        {
+            DataAccessor.ObjectExpired -= handler;
+        }
+    }
+
+    [Fact]
+    public void RefreshAheadObjectIsReloadedAndDeleteErasesIt()
+    {
+        var ns = NewNamespace();
+        ns.SetBackingStoreMode(true, true, true);
+        var accessor = DataAccessor.CreateDataAccessor(ns.CreateKey(Guid.NewGuid()), false);
+        var info = new CreateInfo
+        {
+            BackingStoreMode = BackingStoreAsyncPolicy.RefreshAhead,
+            BackingStoreInterval = TimeSpan.FromSeconds(1)
+        };
+        var refreshed = new ManualResetEventSlim();
+        var erased = new ManualResetEventSlim();
+        ObjectExpiredEventHandler handler = (s, e) =>
+        {
+            if (e.Key != accessor.Key) return;
+            if (e.EventCode == StateServerEventCode.LoadFromBackingStore)
+            {
+                e.DataAccessor.Update(new byte[] { 2 }, 0, 1);
+                refreshed.Set();
+            }
+            if (e.EventCode == StateServerEventCode.EraseFromBackingStore)
+                erased.Set();
+        };
+        DataAccessor.ObjectExpired += handler;
+        try
+        {
+            accessor.Create(info, new byte[] { 1 }, 0, 1, false);
+            Assert.True(refreshed.Wait(Wait));
+            Assert.Equal(new byte[] { 2 }, accessor.Read());
+            Assert.False(erased.IsSet);
+            accessor.Delete();
+            Assert.True(erased.Wait(Wait));
+        }
+        finally
+        {
+            DataAccessor.ObjectExpired -= handler;
+        }
+    }
+
+    [Fact]
     public void WriteBehindObjectRaisesStoreOncePerInterval()
     {
         var ns = NewNamespace();

@@ -38,6 +38,11 @@ public class ObjectRuleTests
             Assert.Throws<ObjectExistsException>(() => accessor.Put(mustNotExist, "y"));
             Assert.Equal(PutResult.ObjectUpdated, accessor.Put(mustExist, "z"));
             Assert.Equal("z", accessor.ReadObject());
+            Assert.Equal(TimeSpan.FromMinutes(5), accessor.ReadMetadata(ReadOptions.None).Metadata.TimeoutTimeSpan);
+            mustExist.PutOptions |= PutOptions.UpdateObjectTimeout;
+            mustExist.CreateInfo = new CreateInfo(44);
+            accessor.Put(mustExist, "t");
+            Assert.Equal(TimeSpan.FromMinutes(44), accessor.ReadMetadata(ReadOptions.None).Metadata.TimeoutTimeSpan);
         }
     }
 

@@ -34,11 +34,6 @@ namespace Sydavan.Client
             return new BinaryReader(new MemoryStream(bytes, offset, count, false));
         }
 
-        internal static BinaryReader Reader(byte[] bytes)
-        {
-            return Reader(bytes, 0, bytes.Length);
-        }
-
         internal static void WriteKey(BinaryWriter writer, SydavanObjKey key)
         {
             byte[] keyBytes = new byte[KeySize];

@@ -269,9 +269,10 @@ namespace Sydavan.Client
                         pollLoads.Remove(id);
                     return inProgress ? OBJ_READING : 0;
                 }
-                if (objects.ContainsKey(id) && !force)
+                bool exists = objects.ContainsKey(id);
+                if (exists && !force)
                     return 0;
-                if (poll && !objects.ContainsKey(id))
+                if (poll && !exists)
                 {
                     SydavanObjKey loadKey = new SydavanObjKey(key);
                     pollLoads[id] = true;

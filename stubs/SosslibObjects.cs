@@ -252,8 +252,9 @@ namespace Sydavan.Client
         /// <summary>
         /// Read-through ahead of a read in an app with read-through on: a missing object, or any
         /// with force, is first offered LoadFromBackingStore. With poll, a missing object's load
-        /// runs on the thread pool, one at a time per key: the reads answer OBJ_READING until it
-        /// is done, then the next one answers from the store. Returns 0 when the read goes on.
+        /// runs on the thread pool: the reads answer OBJ_READING until it is done, then the next
+        /// one answers from the store. One load runs at a time per key; a plain read during it
+        /// (a handler reading its own key) answers from the store. Returns 0 when the read goes on.
         /// </summary>
         private static int ReadThrough(SydavanObjKey key, bool force, bool poll)
         {
@@ -263,11 +264,11 @@ namespace Sydavan.Client
                 if (!IsReadThrough(key.app_id))
                     return 0;
                 bool inProgress;
-                if (poll && pollLoads.TryGetValue(id, out inProgress))
+                if (pollLoads.TryGetValue(id, out inProgress) && (poll || inProgress))
                 {
                     if (!inProgress)
                         pollLoads.Remove(id);
-                    return inProgress ? OBJ_READING : 0;
+                    return poll && inProgress ? OBJ_READING : 0;
                 }
                 bool exists = objects.ContainsKey(id);
                 if (exists && !force)
@@ -284,8 +285,17 @@ namespace Sydavan.Client
                     });
                     return OBJ_READING;
                 }
+                pollLoads[id] = true;
             }
-            Offer(key, StateServerEventCode.LoadFromBackingStore);
+            try
+            {
+                Offer(key, StateServerEventCode.LoadFromBackingStore);
+            }
+            finally
+            {
+                lock (store)
+                    pollLoads.Remove(id);
+            }
             return 0;
         }
 

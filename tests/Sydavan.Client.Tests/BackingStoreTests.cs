@@ -47,10 +47,22 @@ public class BackingStoreTests
         ns.SetBackingStoreMode(true, false, true);
         var plain = DataAccessor.CreateDataAccessor(ns.CreateKey(Guid.NewGuid()), false);
         var polled = DataAccessor.CreateDataAccessor(ns.CreateKey(Guid.NewGuid()), false);
+        // The handler reads its own key first; a load offered inside a load would recurse until
+        // the handle pool is empty, so the handler notes it and stops there.
+        int loading = 0;
+        bool nested = false;
         ObjectExpiredEventHandler handler = (s, e) =>
         {
-            if ((e.Key == plain.Key || e.Key == polled.Key) && e.EventCode == StateServerEventCode.LoadFromBackingStore)
+            if ((e.Key != plain.Key && e.Key != polled.Key) || e.EventCode != StateServerEventCode.LoadFromBackingStore)
+                return;
+            if (Interlocked.Exchange(ref loading, 1) == 1)
+            {
+                nested = true;
+                return;
+            }
+            if (e.DataAccessor.Read(ReadOptions.ObjectMayNotExist).Status == StateServerResult.ObjectNotFound)
                 e.DataAccessor.Create(new CreateInfo(), new byte[] { 7 }, 0, 1, false);
+            loading = 0;
         };
         DataAccessor.ObjectExpired += handler;
         try
@@ -66,6 +78,7 @@ public class BackingStoreTests
                 catch (ReadThroughPendingException) when (DateTime.UtcNow < deadline) { Thread.Sleep(50); }
             }
             Assert.Equal(new byte[] { 7 }, bytes);
+            Assert.False(nested);
         }
         finally
         {

@@ -114,9 +114,13 @@ namespace Sydavan.Client
                     MethodInvocationCallbackHelper.SydavanInvokeCallback);
 
             // The registrations use the delegates stored just above, so the unload handler
-            // unregisters exactly what was registered here.
-            RegisterAppDomainEventCallback(appDomainId, appDomainEventCallback);
-            RegisterAppDomainInvokeCallback(appDomainId, appDomainInvokeCallback);
+            // unregisters exactly what was registered here; without event registration there is
+            // no unload handler, so they are not made.
+            if (isEventRegistrationAllowed)
+            {
+                RegisterAppDomainEventCallback(appDomainId, appDomainEventCallback);
+                RegisterAppDomainInvokeCallback(appDomainId, appDomainInvokeCallback);
+            }
 
             // Set last, so an exception anywhere above leaves the flag false and the next call
             // tries the full registration again.
@@ -340,7 +344,9 @@ namespace Sydavan.Client
         private static void ShutDownEventHandling()
         {
             // Does the reverse of StartUpEventHandling: each Registered appId is stopped, then
-            // recorded as NoHandler, so it can be started again when a handler appears.
+            // recorded as NoHandler, so it can be started again when a handler appears. An appId
+            // whose stop fails stays Registered and is not picked again in this run.
+            ArrayList failedAppIds = new ArrayList();
             while (true)
             {
                 UInt32 currentAppId = 0;
@@ -361,7 +367,8 @@ namespace Sydavan.Client
                     while (registeredAppIdsEnum.MoveNext())
                     {
                         DictionaryEntry entry = (DictionaryEntry)registeredAppIdsEnum.Current;
-                        if ((RegistrationStatus)entry.Value == RegistrationStatus.Registered)
+                        if ((RegistrationStatus)entry.Value == RegistrationStatus.Registered
+                            && !failedAppIds.Contains(entry.Key))
                         {
                             currentAppId = (UInt32)entry.Key;
                             appIdFound = true;
@@ -388,6 +395,7 @@ namespace Sydavan.Client
                 }
                 catch (StateServerException)
                 {
+                    failedAppIds.Add(currentAppId);
                 }
             }
         }
@@ -441,8 +449,7 @@ namespace Sydavan.Client
                     object objStatus = registeredAppIds[appIdObj];
                     // A Pending entry means another thread is mid-registration; Monitor.Wait
                     // releases the lock until that thread pulses and then re-reads the status. A
-                    // RegistrationFailed entry is re-read the same way and, if it is still failed,
-                    // falls out of the loop to a fresh attempt.
+                    // RegistrationFailed entry falls out of the loop to a fresh attempt.
                     while (objStatus != null)
                     {
                         RegistrationStatus status = (RegistrationStatus)objStatus;
@@ -458,10 +465,13 @@ namespace Sydavan.Client
                             // NoHandler, so there is nothing more to do.
                             return;
                         }
+                        else
+                        {
+                            // The registration failed, so try re-registering
+                            // this appId.
+                            break;
+                        }
 
-                        // If the registration failed, then loop
-                        // here and see if we should try re-registering
-                        // this appId.
                         objStatus = registeredAppIds[appIdObj];
                     }
 
@@ -496,9 +506,9 @@ namespace Sydavan.Client
                     lock (registeredAppIds.SyncRoot)
                     {
                         registeredAppIds[appIdObj] = RegistrationStatus.RegistrationFailed;
-                        // Signal any threads waiting for
-                        // the RegistrationStatus field.
-                        Monitor.Pulse(registeredAppIds.SyncRoot);
+                        // Signal all threads waiting for the RegistrationStatus field, since
+                        // waiters for every appId share this SyncRoot.
+                        Monitor.PulseAll(registeredAppIds.SyncRoot);
                     }
 
                     // The exception is thrown only after the status is updated and waiters are
@@ -611,9 +621,9 @@ namespace Sydavan.Client
                     lock (registeredAppIds.SyncRoot)
                     {
                         registeredAppIds[appIdObj] = RegistrationStatus.Registered;
-                        // Signal any threads waiting for
-                        // the RegistrationStatus field.
-                        Monitor.Pulse(registeredAppIds.SyncRoot);
+                        // Signal all threads waiting for the RegistrationStatus field, since
+                        // waiters for every appId share this SyncRoot.
+                        Monitor.PulseAll(registeredAppIds.SyncRoot);
                     }
 
                     throw new EventRegistrationException(

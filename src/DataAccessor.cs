@@ -778,6 +778,7 @@ namespace Sydavan.Client
                 }
                 if (retval <= 0)
                 {
+                    asyncContext.Dispose();
                     throw GetException("lock", retval, this.Key.ToString());
                 }
 
@@ -839,16 +840,17 @@ namespace Sydavan.Client
                         asyncContext.Cookie);
                 } catch (HandleNullException)
                 {
+                    asyncContext.Dispose();
                     if (cancellationToken.IsCancellationRequested)
                     {
                         throw new OperationCanceledException();
                     }
-                    asyncContext.Dispose();
                     throw;
                 }
 
                 if (status != 1)
                 {
+                    asyncContext.Dispose();
                     throw GetException("unlock", status, this.Key.ToString());
                 }
 
@@ -907,17 +909,28 @@ namespace Sydavan.Client
                 Disposables(ssm),
                 nameof(UpdateMetadataAsync));
 
-            int status = Sosslib.UpdateMetadataExtAsync(
-                (SosslibHandle)asyncContext.Handle,
-                this.Key.StorlibKey,
-                (int)lockTicket,
-                unlock,
-                asyncContext.Cookie,
-                ssm,
-                flags);
+            int status;
+            try
+            {
+                status = Sosslib.UpdateMetadataExtAsync(
+                    (SosslibHandle)asyncContext.Handle,
+                    this.Key.StorlibKey,
+                    (int)lockTicket,
+                    unlock,
+                    asyncContext.Cookie,
+                    ssm,
+                    flags);
+            } catch
+            {
+                asyncContext.Dispose();
+                throw;
+            }
 
             if (status != 1)
+            {
+                asyncContext.Dispose();
                 throw GetException("update metadata", status, this.Key.ToString());
+            }
 
             await asyncContext.TaskCompletionSource.Task;
         }

@@ -79,6 +79,8 @@ namespace Sydavan.Client.Async
             CancellationToken = source.CancellationToken;
             TaskCompletionSource = source.TaskCompletionSource;
             CompletionCallback = completionCallback;
+            // The source is never disposed, so its token registration is released here.
+            source.CancelRegistration.Dispose();
             source.IsDisposed = true;
             source._isCloneSourceContext = true;
             _isCloneContext = true;
@@ -112,6 +114,8 @@ namespace Sydavan.Client.Async
         internal StateServerHandle Handle { get; }
 
         internal CancellationToken CancellationToken { get; }
+
+        internal CancellationTokenRegistration CancelRegistration { get; set; }
 
         internal bool IsDisposed {
             get => _isDisposed != 0;
@@ -284,6 +288,7 @@ namespace Sydavan.Client.Async
             // The exchange makes this body run once, even with racing callers.
             if (disposing && Interlocked.Exchange(ref _isDisposed, 1) == 0)
             {
+                CancelRegistration.Dispose();
                 Deregister();
                 if (_disposables != null)
                 {

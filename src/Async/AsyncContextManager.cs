@@ -21,6 +21,7 @@ namespace Sydavan.Client.Async
 
         private AsyncContextManager()
         {
+            InitLogger();
         }
 
         internal async Task<AsyncContext<T>> CreateAndRegisterContext<T>(Action<AsyncContext<T>, int, AsyncCallbackArgs> completionCallback, CancellationToken cancellationToken, IDisposable[] disposables = null, [CallerMemberName] string caller = null)
@@ -32,7 +33,8 @@ namespace Sydavan.Client.Async
             // the cookie is known.
             Sosslib.RegisterAsyncCallback(srvrHandle, context.RunCallback, context.Cookie);
             // If the token is already canceled, Register runs Cancel right away on this thread.
-            cancellationToken.Register(context.Cancel);
+            // The registration is disposed with the context, so the token does not keep it.
+            context.CancelRegistration = cancellationToken.Register(context.Cancel);
             return context;
         }
 
@@ -44,7 +46,7 @@ namespace Sydavan.Client.Async
         {
             var context = new AsyncContext<T>(sourceContext, completionCallback, disposables, caller);
 
-            context.CancellationToken.Register(context.Cancel);
+            context.CancelRegistration = context.CancellationToken.Register(context.Cancel);
 
             Sosslib.RegisterAsyncCallback(context.Handle, context.RunCallback, context.Cookie);
             return context;

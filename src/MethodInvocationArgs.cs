@@ -55,11 +55,11 @@ namespace Sydavan.Client
 			_paramHolder = new InvokeParamHolder(invokeParams);
 			_keyCount = invokeParams.num_keys;
 			_keyCountInBatch = keyCountInBatch;
-			// Bit 0 of verno_supplied means versions were supplied and bit 1 marks a PMI filter
-			// op.
+			// Bit 0 of verno_supplied means versions were supplied, bit 1 marks a PMI filter op
+			// and bit 2 an SMI event op.
 			_versionNumberSupplied = (invokeParams.verno_supplied & 1) != 0;
             _isPmiFilterOp = (invokeParams.verno_supplied & 2) != 0;
-            _isSmiEventOp = (invokeParams.verno_supplied & 3) != 0;
+            _isSmiEventOp = (invokeParams.verno_supplied & 4) != 0;
             // This must run last, because it reads _versionNumberSupplied, _keyCountInBatch and
             // _sydavanKeys.
             _versions = ExtractVersionsAndReplaceAppId();
@@ -84,7 +84,7 @@ namespace Sydavan.Client
             _keyCountInBatch = 0;
             _versionNumberSupplied = (invokeParams.verno_supplied & 1) != 0;
             _isPmiFilterOp = (invokeParams.verno_supplied & 2) != 0;
-            _isSmiEventOp = (invokeParams.verno_supplied & 3) != 0;
+            _isSmiEventOp = (invokeParams.verno_supplied & 4) != 0;
             _versions = null;
         }
 

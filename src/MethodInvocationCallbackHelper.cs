@@ -294,6 +294,14 @@ namespace Sydavan.Client
                     // and needs to lock the array itself...we don't want to hold the lock here and also block the task
                     // from executing the line above which starts with "lock (_postEventQueues)"...deadlock!
                     nextEventPostedTask?.Start();
+
+                    // A handler that threw is logged and its failure reported to the SYDAVAN library, after the
+                    // queue has moved on.
+                    if (eventPostedTask.IsFaulted)
+                    {
+                        Log("RaiseEventPostedAsync", args.CallbackContext, eventPostedTask.Exception.ToString());
+                        SignalCallbackComplete(args, 0, 1);
+                    }
                 });
 
                 // Add the new task to the collection while in a lock.  If this is the only task for the state, just
@@ -584,10 +592,10 @@ namespace Sydavan.Client
                 catch
                 {
                     // Same rule as the error path above: after the first batch, failures go to the
-                    // more-keys handlers, here with status -115.
+                    // more-keys handlers on the ThreadPool, here with status -115.
                     if (moreKeysRequests)
                     {
-                        OnInvokeMethodMoreKeys(
+                        RaiseOnInvokeMethodMoreKeysAsync(
                             new MethodInvocationArgs(
                                 invokeParams, StateServerException.GetException("Invoke", -115, null)));
                         return 3;

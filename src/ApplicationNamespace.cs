@@ -259,9 +259,13 @@ namespace Sydavan.Client
 				System.Collections.Generic.List<ApplicationNamespace> newList = new System.Collections.Generic.List<ApplicationNamespace>();
 				foreach (Hashtable namespaceList in _namespacesByAppIdPartitions.GetInUsePartitions())
 				{
-					foreach (ApplicationNamespace item in namespaceList.Values)
+					// Registration adds under this lock, so the enumeration takes it too.
+					lock (namespaceList)
 					{
-						newList.Add(item);
+						foreach (ApplicationNamespace item in namespaceList.Values)
+						{
+							newList.Add(item);
+						}
 					}
 				}
 				return newList.ToArray();

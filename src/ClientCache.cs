@@ -32,8 +32,8 @@ namespace Sydavan.Client
             // property populates the partitionTable.
             UInt64 maxCacheSize = MaxCacheSize;
 
-            // The hash is widened to long before the modulo; a negative hash code gives a negative
-            // remainder, and (int) does not change that sign.
+            // The hash is unsigned and widened to long before the modulo, so the remainder is
+            // never negative.
             int partitionNum = (int)((long)key.GetHashCodeAlt() % partitionList.Count);
             partitionList[partitionNum].Add(ref key, cachedObject, objectVersion, objectSize);
         }

@@ -26,9 +26,11 @@ namespace Sydavan.Client
         internal void Add(ref StateServerKey key, object cachedObject, UInt32 objectVersion, UInt32 objectSize)
         {
             // An object equal to or larger than the whole partition budget is not cached, because
-            // storing it would evict every other entry.
+            // storing it would evict every other entry; a cached copy of the key is dropped, as it
+            // is older than this one.
             if (objectSize >= MaxPartitionSize)
             {
+                Remove(ref key);
                 return;
             }
 

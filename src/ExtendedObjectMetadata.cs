@@ -138,9 +138,7 @@ namespace Sydavan.Client
         }
 
         /// <summary>
-        /// Copies only a subset of the fields; the timeout-on-read flag, timeout type, coherency
-        /// settings, remote-access flag, proxy flag and counters keep their default values in the
-        /// copy. The parent list is shared by reference, not copied.
+        /// Copies every field. The parent list is shared by reference, not copied.
         /// </summary>
         protected ExtendedObjectMetadata( ExtendedObjectMetadata copyFrom )
                 : base( copyFrom )
@@ -155,6 +153,14 @@ namespace Sydavan.Client
             this._backingStoreTimeout = copyFrom._backingStoreTimeout;
             this._createTime = copyFrom._createTime;
             this._updateTime = copyFrom._updateTime;
+            this._isAbsoluteTimeoutOnRead = copyFrom._isAbsoluteTimeoutOnRead;
+            this._coherencyPolicy = copyFrom._coherencyPolicy;
+            this._coherencyInterval = copyFrom._coherencyInterval;
+            this._allowRemoteAccess = copyFrom._allowRemoteAccess;
+            this._isProxy = copyFrom._isProxy;
+            this._timeoutType = copyFrom._timeoutType;
+            this._readCount = copyFrom._readCount;
+            this._updateCount = copyFrom._updateCount;
         }
 
         /// <summary>

@@ -358,9 +358,9 @@ namespace Sydavan.Client
 					throw;
 				}
 
-				// A successful first call means the outcome is decided by the data read. A 0 here
-				// can come from a skipped read, and it is then neither an error nor a name.
-				if (ret > 0)
+				// A successful first call means the outcome is decided by the data read, if there
+				// was any; an empty name is no name and no error.
+				if (ret > 0 && size > 0)
 					ret = ret2;
 
 				if (ret < 0) 
@@ -1318,8 +1318,8 @@ namespace Sydavan.Client
                         throw;
                     }
 
-                    // Once the first call succeeds, the data read decides the result.
-                    if (ret > 0) 
+                    // Once the first call succeeds, the data read, if any, decides the result.
+                    if (ret > 0 && size > 0) 
                         ret = ret2;
 
                     if (ret < 0) 
@@ -1392,7 +1392,7 @@ namespace Sydavan.Client
                         throw;
                     }
 
-                    if (ret > 0) 
+                    if (ret > 0 && size > 0) 
                         ret = ret2;
 
                     if (ret < 0) 

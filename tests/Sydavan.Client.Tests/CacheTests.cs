@@ -57,6 +57,20 @@ public class CacheTests
                 accessor.UpdateCache(accessor.Read(ReadOptions.None), new object());
                 Assert.False(accessor.Read(ReadOptions.ReturnCachedObjectIfValid).IsCachedObjectValid);
             }
+
+            // An object too large for the cache drops the cached one it replaces: after a clear,
+            // the new object has the old one's version.
+            DataAccessor.MaxCacheKB = 1;
+            ApplicationNamespace ns = ApplicationNamespace.GetNamespaceFor("cache-" + Guid.NewGuid());
+            using (DataAccessor accessor = DataAccessor.CreateDataAccessor(ns.CreateKey(Guid.NewGuid()), false))
+            {
+                accessor.Create(5, (object)"small");
+                ns.Clear();
+                string large = new string('x', 2000);
+                accessor.Create(5, (object)large);
+                ReadResult result;
+                Assert.Equal(large, accessor.ReadObject(ReadOptions.ReturnCachedObjectIfValid, out result));
+            }
         }
         finally
         {

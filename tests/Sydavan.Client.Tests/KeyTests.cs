@@ -24,6 +24,12 @@ public class KeyTests
         Assert.StartsWith(appName + "[", found.ToString());
         byte[] hash = SHA256.Create().ComputeHash(Encoding.Unicode.GetBytes("customer 42"));
         Assert.Equal(hash, found.ToByteArray().Skip(4).Take(32));
+
+        // The C/C++ agent's put stores no key string: the key then reads back none.
+        int version, resultFlags;
+        new CMapKVAccessor(ns.CreateKey("customer 43")).Put(new byte[] { 1 }, 0, 1, 0, 1, 0, out version, out resultFlags);
+        StateServerKey agentKey = ns.Query(null).Cast<StateServerKey>().Single(k => !k.Equals(key));
+        Assert.Null(agentKey.GetKeyString());
     }
 
     [Fact]
@@ -65,5 +71,8 @@ public class KeyTests
         Assert.Equal(id, new StateServerKey(name, new byte[] { 1 }, null).AppId);
         // An id that no name was registered for is shown as a number.
         Assert.StartsWith("<268435440>[", new StateServerKey(0x0FFFFFF0u, new byte[] { 1 }, null).ToString());
+        // So is an id the store holds an empty name for.
+        uint unnamed = CMapKVAccessor.ConvertAppNameToAppId("");
+        Assert.StartsWith("<" + unnamed + ">[", new StateServerKey(unnamed, new byte[] { 1 }, null).ToString());
     }
 }

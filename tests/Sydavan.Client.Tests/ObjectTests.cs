@@ -162,7 +162,17 @@ public class ObjectTests
             Assert.Equal(0u, m.UpdateCount);
             Assert.InRange(m.CreateTime, before, DateTime.UtcNow.AddSeconds(2));
             Assert.False(accessor.IsLocked);
+
+            var copy = new CopiedMetadata(m);
+            Assert.Equal(TimeoutType.Absolute, copy.TimeoutType);
+            Assert.Equal(1u, copy.ReadCount);
+            Assert.True(copy.AllowRemoteAccess);
         }
+    }
+
+    private class CopiedMetadata : ExtendedObjectMetadata
+    {
+        public CopiedMetadata(ExtendedObjectMetadata copyFrom) : base(copyFrom) { }
     }
 
     // J8

@@ -26,6 +26,7 @@ namespace Sydavan.Client
 
 		private const int INITIAL_CAPACITY = 4;
 
+		[Serializable]
 		private class IndexValueHolder
 		{
 			public int MetadataIndex;
@@ -343,12 +344,20 @@ namespace Sydavan.Client
 		}
 		internal TypedIndexCollection( TypedIndexCollection copyFrom )
 		{
-			int numValues = copyFrom._indexValueHolderCount;
-			this.Init( numValues );
-			// Holders are shared with the source, not cloned, so attribute changes made through
-			// either collection can show in the other.
-			Array.Copy( copyFrom._items, _items, numValues );
-			_indexValueHolderCount = numValues;
+			lock( copyFrom.SyncRoot )
+			{
+				int numValues = copyFrom._indexValueHolderCount;
+				this.Init( numValues );
+				// Holders are cloned, so later inserts, removals and attribute changes in the
+				// source do not show in this copy.
+				for( int i = 0; i < numValues; i++ )
+				{
+					IndexValueHolder holder = copyFrom._items[i];
+					_items[i] = new IndexValueHolder( holder.MetadataIndex, holder.IndexCollectionIndex, holder.IndexValue );
+					_items[i].Attributes = holder.Attributes;
+				}
+				_indexValueHolderCount = numValues;
+			}
 		}
 
 		internal override int GetInUseIndexValues()
@@ -504,13 +513,12 @@ namespace Sydavan.Client
 				throw new RankException( DAStringResources.ERR_DestinationMustBeOneDimensional );
 			if( !typeof( IndexValue ).IsAssignableFrom( destinationArray.GetType().GetElementType() ) )
 				throw new ArrayTypeMismatchException( DAStringResources.ERR_DestinationArryMustBeIndexValue );
-			// Checked before taking the lock, so Count can change between this check and the copy.
-			if( index + this.Count > destinationArray.Length )
-				throw new ArgumentException( DAStringResources.ERR_DestinationArrayTooSmall );
-
 			lock( this.SyncRoot )
 			{
 				int count = this.Count;
+				// Checked under the lock, so Count cannot change between this check and the copy.
+				if( index + count > destinationArray.Length )
+					throw new ArgumentException( DAStringResources.ERR_DestinationArrayTooSmall );
 				int holderIndex = 0;
 				// Count is the highest occupied index plus one, so the loop walks every logical
 				// slot, writes null for the gaps, and advances through the sorted holders in step.
@@ -648,11 +656,14 @@ namespace Sydavan.Client
 		public override void Remove( IndexValue value )
 		{
 			CheckType( value );
-			// IndexOf and RemoveAt each lock on their own, so another thread can change the
-			// collection between the lookup and the removal.
-			int index = IndexOf( value );
-			if( index >= 0 )
-				RemoveAt( index );
+			// The lookup and the removal run under one lock, so no other thread can change the
+			// collection between them.
+			lock( this.SyncRoot )
+			{
+				int index = IndexOf( value );
+				if( index >= 0 )
+					RemoveAt( index );
+			}
 		}
 		/// <summary>
 		/// Removes the IndexValue at the specified index.

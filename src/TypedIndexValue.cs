@@ -166,9 +166,13 @@ namespace Sydavan.Client
 
             BlobValueTypeCode typeCode;
 
-            if (!typeToTypeCodeMap.TryGetValue(type, out typeCode))
+            // Registration mutates this map under the same lock.
+            lock (typeToTypeCodeMap)
             {
-                throw new NotSupportedException(string.Format(DAStringResources.ERR_TypeNotSupportedAsTypedIndexValue, type.FullName));
+                if (!typeToTypeCodeMap.TryGetValue(type, out typeCode))
+                {
+                    throw new NotSupportedException(string.Format(DAStringResources.ERR_TypeNotSupportedAsTypedIndexValue, type.FullName));
+                }
             }
 
             return typeCode;
@@ -732,7 +736,8 @@ namespace Sydavan.Client
 
         /// <summary>
         /// Returns this when the full type code, modifiers included, already matches. Otherwise it
-        /// converts the raw stored value with Convert.ChangeType and builds a new instance.
+        /// converts the caller-facing Value with Convert.ChangeType, to the underlying type of a
+        /// nullable target, and builds a new instance.
         /// </summary>
         internal TypedIndexValue ConvertTo(System.Type type)
         {
@@ -741,7 +746,7 @@ namespace Sydavan.Client
                 return this;
             }
 
-            object convertedValue = Convert.ChangeType(_value, type);
+            object convertedValue = Convert.ChangeType(Value, Nullable.GetUnderlyingType(type) ?? type);
             return Create(type, convertedValue);
         }
 

@@ -377,15 +377,15 @@ namespace Sydavan.Client
                 }
 
                 var bytes = new byte[bytesRead];
-                var internalCallback = new PinnedBuffer(bytes);
+                var pinnedBuffer = new PinnedBuffer(bytes);
                 ctx = AsyncContextManager.Instance.CloneAndReregisterContext(ctx,
                     (cxt, s, cbargs) => this.FinishReadingData(cxt, s, cbargs, bytes, options, ce, resultFlags),
-                    Disposables(internalCallback),
+                    Disposables(pinnedBuffer),
                     nameof(StartReadingData));
 
                 int retval = Sosslib.GetReadDataAsync(
                     (SosslibHandle)ctx.Handle,
-                    internalCallback,
+                    pinnedBuffer,
                     ctx.Cookie,
                     bytesRead);
 
@@ -546,15 +546,15 @@ namespace Sydavan.Client
                 }
 
                 var bytes = new byte[bytesRead];
-                var internalCallback = new PinnedBuffer(bytes);
+                var pinnedBuffer = new PinnedBuffer(bytes);
                 ctx = AsyncContextManager.Instance.CloneAndReregisterContext(ctx,
                     (cxt, s, cbargs) => this.FinishReadingMetadata(cxt, s, cbargs, bytes, isStale, resultFlags, result),
-                    Disposables(internalCallback),
+                    Disposables(pinnedBuffer),
                     nameof(StartReadingMetadata));
 
                 int retval = Sosslib.GetReadDataAsync(
                     (SosslibHandle)ctx.Handle,
-                    internalCallback,
+                    pinnedBuffer,
                     ctx.Cookie,
                     (uint)bytesRead);
 
@@ -716,15 +716,15 @@ namespace Sydavan.Client
                 }
 
                 var bytes = new byte[bytesToRead];
-                var internalCallback = new PinnedBuffer(bytes);
+                var pinnedBuffer = new PinnedBuffer(bytes);
                 ctx = AsyncContextManager.Instance.CloneAndReregisterContext(ctx,
                     (cxt, s, cbargs) => FinishReadingInvokeData(cxt, s, cbargs, exceptionGenerator, bytes),
-                    Disposables(internalCallback),
+                    Disposables(pinnedBuffer),
                     nameof(StartReadingInvokeData));
 
                 int retval = Sosslib.GetReadDataAsync(
                     (SosslibHandle)ctx.Handle,
-                    internalCallback,
+                    pinnedBuffer,
                     ctx.Cookie,
                     bytesToRead);
 
@@ -974,12 +974,12 @@ namespace Sydavan.Client
             {
                 CallbackManager.IncrementEventHandlerCount();
 
-                ObjectExpiredEventHandler localObjectExpired, oldObjectExpired;
+                ObjectExpiredEventHandler localObjectExpired, oldObjectExpired, newObjectExpired;
                 do
                 {
                     localObjectExpired = _objectExpired;
-                    ObjectExpiredEventHandler tmp = (ObjectExpiredEventHandler)Delegate.Combine(localObjectExpired, value);
-                    oldObjectExpired = Interlocked.CompareExchange(ref _objectExpired, tmp, localObjectExpired);
+                    newObjectExpired = (ObjectExpiredEventHandler)Delegate.Combine(localObjectExpired, value);
+                    oldObjectExpired = Interlocked.CompareExchange(ref _objectExpired, newObjectExpired, localObjectExpired);
                 } while (oldObjectExpired != localObjectExpired);
             }
 
@@ -1182,7 +1182,7 @@ namespace Sydavan.Client
 		/// <param name="obj"></param>
 		/// <remarks>
 		/// <para>
-		/// The default method uses BinaryFormat to serialize the specified object into
+		/// The default method uses BinaryFormatter to serialize the specified object into
 		/// a binary stream. Objects moved to State Service must be serializable.
 		/// Remoting objects by value require the same serialization.  If for some
 		/// reason the default serialization is insufficient (for example, if you 
@@ -1352,8 +1352,8 @@ namespace Sydavan.Client
 		{
 			if (asyncResult == null)
 				throw new ArgumentNullException("asyncResult");
-			InvokeAsyncResult ioAsyncResult = (InvokeAsyncResult)asyncResult;
-			return ioAsyncResult.EndInvoke();
+			InvokeAsyncResult invokeAsyncResult = (InvokeAsyncResult)asyncResult;
+			return invokeAsyncResult.EndInvoke();
 		}
 
 		#endregion
@@ -1542,7 +1542,7 @@ namespace Sydavan.Client
 			OnCreating();
 
 			int retval;
-			uint metadataLength;
+			uint resultFlags;
 			int verNum = 0;
 
 			SosslibPutHelper helper = new SosslibPutHelper(this, createInfo, bytes, offset, count);
@@ -1550,7 +1550,7 @@ namespace Sydavan.Client
 			{
 				using(StateServerHandle h = new StateServerHandle())
 				{
-					retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, 0, IntPtr.Zero, helper.ExtendedData, helper.GetCreateFlags(createLocked), helper.GetParams(), (SydavanObjMetadata)null, out metadataLength, ref verNum);
+					retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, 0, IntPtr.Zero, helper.ExtendedData, helper.GetCreateFlags(createLocked), helper.GetParams(), (SydavanObjMetadata)null, out resultFlags, ref verNum);
 				}
 			}
 
@@ -1606,7 +1606,7 @@ namespace Sydavan.Client
 			OnCreating();
 
 			int retval;
-			uint metadataLength;
+			uint resultFlags;
 			int verNum = 0;
 
 			SosslibPutHelper helper = new SosslibPutHelper(this, createInfo, bytes, offset, count);
@@ -1614,7 +1614,7 @@ namespace Sydavan.Client
 			{
 				using(StateServerHandle h = new StateServerHandle())
 				{
-					retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, 0, IntPtr.Zero, helper.ExtendedData, helper.GetCreateFlags(createLocked), helper.GetParams(), (SydavanObjMetadata)null, out metadataLength, ref verNum);
+					retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, 0, IntPtr.Zero, helper.ExtendedData, helper.GetCreateFlags(createLocked), helper.GetParams(), (SydavanObjMetadata)null, out resultFlags, ref verNum);
 				}
 			}
 
@@ -2293,7 +2293,7 @@ namespace Sydavan.Client
 			OnUpdating();
 
 			int retval;
-			uint metadataLength;
+			uint resultFlags;
 			int verNum;
 			uint transferFlags = 2u;
 			if (this.IsLocked)
@@ -2302,7 +2302,7 @@ namespace Sydavan.Client
 				transferFlags |= 16u;
 			using(StateServerHandle h = new StateServerHandle())
 			{
-				retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, this.LockTicket, IntPtr.Zero, bytes, (uint)offset, (uint)count, transferFlags, (SosslibObjParams)null, (SydavanObjMetadata)null, out metadataLength, out verNum);
+				retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, this.LockTicket, IntPtr.Zero, bytes, (uint)offset, (uint)count, transferFlags, (SosslibObjParams)null, (SydavanObjMetadata)null, out resultFlags, out verNum);
 			}
 
 			if (retval == -112)
@@ -2358,7 +2358,7 @@ namespace Sydavan.Client
 			OnUpdating();
 
 			int retval;
-			uint metadataLength;
+			uint resultFlags;
 			int verNum;
 			uint transferFlags = 2u;
 			if (this.IsLocked)
@@ -2367,7 +2367,7 @@ namespace Sydavan.Client
 				transferFlags |= 16u;
 			using(StateServerHandle h = new StateServerHandle())
 			{
-				retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, this.LockTicket, IntPtr.Zero, bytes, (uint)offset, (uint)count, transferFlags, (SosslibObjParams)null, (SydavanObjMetadata)null, out metadataLength, out verNum);
+				retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, this.LockTicket, IntPtr.Zero, bytes, (uint)offset, (uint)count, transferFlags, (SosslibObjParams)null, (SydavanObjMetadata)null, out resultFlags, out verNum);
 			}
 
 			if (retval == -112)
@@ -2620,7 +2620,7 @@ namespace Sydavan.Client
 
 			int objectVersion = putParams.ObjectVersion;
 			int retval;
-			uint metadataLength;
+			uint resultFlags;
 			uint putFlags;
 
 			using (SosslibPutHelper helper = new SosslibPutHelper(this, putParams, bytes, offset, count))
@@ -2637,7 +2637,7 @@ namespace Sydavan.Client
 						, putFlags
 						, helper.GetParams()
 						, helper.GetMetadata()
-						, out metadataLength
+						, out resultFlags
 						, ref objectVersion
 					);
 				}
@@ -2667,7 +2667,7 @@ namespace Sydavan.Client
 			OnPutComplete();
 
 #pragma warning disable CS0618 // Type or member is obsolete
-            if ((metadataLength & 1u) != 0)
+            if ((resultFlags & 1u) != 0)
 			{
 				perfCounters.CountCreate(count);
 				return PutResult.ObjectCreated;

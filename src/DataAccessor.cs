@@ -82,7 +82,7 @@ namespace Sydavan.Client
             if (!putParams.ObjectVersion.IsValidVersion)
                 putParams.PutOptions &= ~PutOptions.UseInMemoryVersionVerification;
             OnPutting();
-            var helper = new SosslibPutHelper(this, (PutParams)putParams, bytes, offset, count);
+            var helper = new SosslibPutHelper(this, putParams, bytes, offset, count);
             var putFlags = helper.GetPutFlags(putParams.PutOptions);
             int retval;
             var asyncContext = await AsyncContextManager.Instance.CreateAndRegisterContext<AsyncPutResult>(
@@ -95,15 +95,15 @@ namespace Sydavan.Client
                 try
                 {
                     retval = Sosslib.PutObjExtOptAsync(
-                        (SosslibHandle)asyncContext.Handle,
+                        asyncContext.Handle,
                         this.Key.StorlibKey,
-                        (int)putParams.LockTicket,
+                        putParams.LockTicket,
                         asyncContext.Cookie,
                         helper.ExtendedData,
                         putFlags,
                         helper.GetParams(),
                         helper.GetMetadata(),
-                        (int)putParams.ObjectVersion);
+                        putParams.ObjectVersion);
                 }
                 catch
                 {
@@ -144,13 +144,13 @@ namespace Sydavan.Client
             // check whether the flags indicate that the lock was released
             if (SysUtil.BitIsSet(putFlags, 16u)) {
                 putParams.LockTicket = default(LockTicket);
-                this.LockTicket = (int)putParams.LockTicket;
+                this.LockTicket = putParams.LockTicket;
 			} else if (SysUtil.BitIsSet(putFlags, 4u)) {
                 putParams.LockTicket = new LockTicket((int)callbackArgs.LockTicket);
-                this.LockTicket = (int)putParams.LockTicket;
+                this.LockTicket = putParams.LockTicket;
             } else if (SysUtil.BitIsSet(putFlags, 8u)) {
                 putParams.LockTicket = new LockTicket((int)callbackArgs.LockTicket);
-                this.LockTicket = (int)putParams.LockTicket;
+                this.LockTicket = putParams.LockTicket;
             }
 
             // Cache the deserialized copy of the object in the local ClientCache
@@ -201,11 +201,11 @@ namespace Sydavan.Client
                 try
                 {
                     status = Sosslib.RemoveObjExtAsync(
-                            (SosslibHandle)asyncContext.Handle,
+                            asyncContext.Handle,
                             this.Key.StorlibKey,
-                            (int)lockTicket,
+                            lockTicket,
                             removeFlags,
-                            (int)version,
+                            version,
                             asyncContext.Cookie);
                 }
                 catch
@@ -313,9 +313,9 @@ namespace Sydavan.Client
                 try
                 {
                     retval = Sosslib.ReadObjExtOptAsync(
-                        (SosslibHandle)asyncContext.Handle,
+                        asyncContext.Handle,
                         this.Key.StorlibKey,
-                        (int)lockTicket,
+                        lockTicket,
                         asyncContext.Cookie,
                         versionIsValid,
                         clientObjectVersion,
@@ -333,8 +333,7 @@ namespace Sydavan.Client
                     throw GetException("read", retval, this.Key.ToString());
                 }
 
-                var readTask = asyncContext.TaskCompletionSource.Task;
-                return await readTask;
+                return await asyncContext.TaskCompletionSource.Task;
             }
         }
 
@@ -384,15 +383,14 @@ namespace Sydavan.Client
                     nameof(StartReadingData));
 
                 int retval = Sosslib.GetReadDataAsync(
-                    (SosslibHandle)ctx.Handle,
+                    ctx.Handle,
                     pinnedBuffer,
                     ctx.Cookie,
                     bytesRead);
 
                 if (retval > 0) return;
 
-                var exn = GetException("read", retval, this.Key.ToString());
-                ctx.TaskCompletionSource.TrySetException(exn);
+                ctx.TaskCompletionSource.TrySetException(GetException("read", retval, this.Key.ToString()));
                 this.OnRead();
             }
             else
@@ -421,8 +419,7 @@ namespace Sydavan.Client
                     }
                 }
 
-                var exn = GetException("read", status, this.Key.ToString());
-                ctx.TaskCompletionSource.TrySetException(exn);
+                ctx.TaskCompletionSource.TrySetException(GetException("read", status, this.Key.ToString()));
             }
         }
 
@@ -493,9 +490,9 @@ namespace Sydavan.Client
                 try
                 {
                     retval = Sosslib.ReadMetadataExtAsync(
-                        (SosslibHandle)asyncContext.Handle,
+                        asyncContext.Handle,
                         this.Key.StorlibKey,
-                        (int)lockTicket,
+                        lockTicket,
                         asyncContext.Cookie,
                         readFlags);
                 } catch (Exception)
@@ -532,7 +529,7 @@ namespace Sydavan.Client
                 if ((flags & 1u) != 0)
                 {
                     result.LockTicket = new LockTicket((int)callbackArgs.LockTicket);
-                    this.LockTicket = (int)result.LockTicket;
+                    this.LockTicket = result.LockTicket;
                 }
 
                 int bytesRead = (int)callbackArgs.BytesRead;
@@ -553,15 +550,14 @@ namespace Sydavan.Client
                     nameof(StartReadingMetadata));
 
                 int retval = Sosslib.GetReadDataAsync(
-                    (SosslibHandle)ctx.Handle,
+                    ctx.Handle,
                     pinnedBuffer,
                     ctx.Cookie,
                     (uint)bytesRead);
 
                 if (retval > 0) return;
 
-                var exn = GetException("read metadata", retval, this.Key.ToString());
-                ctx.TaskCompletionSource.TrySetException(exn);
+                ctx.TaskCompletionSource.TrySetException(GetException("read metadata", retval, this.Key.ToString()));
                 this.OnRead();
             }
             else
@@ -586,8 +582,7 @@ namespace Sydavan.Client
                     }
                 }
 
-                var exn = GetException("read metadata", status, this.Key.ToString());
-                ctx.TaskCompletionSource.TrySetException(exn);
+                ctx.TaskCompletionSource.TrySetException(GetException("read metadata", status, this.Key.ToString()));
             }
         }
 
@@ -682,7 +677,7 @@ namespace Sydavan.Client
                 try
                 {
                     retval = Sosslib.InvokeAsync(
-                        (SosslibHandle)asyncContext.Handle,
+                        asyncContext.Handle,
                         asyncContext.Cookie,
                         parameters.SydavanIndexList,
                         parameters.GetBlockLength());
@@ -723,7 +718,7 @@ namespace Sydavan.Client
                     nameof(StartReadingInvokeData));
 
                 int retval = Sosslib.GetReadDataAsync(
-                    (SosslibHandle)ctx.Handle,
+                    ctx.Handle,
                     pinnedBuffer,
                     ctx.Cookie,
                     bytesToRead);
@@ -767,9 +762,9 @@ namespace Sydavan.Client
                 try
                 {
                     retval = Sosslib.LockObjAsync(
-                        (SosslibHandle)asyncContext.Handle,
+                        asyncContext.Handle,
                         this.Key.StorlibKey,
-                        (int)lockTicket,
+                        lockTicket,
                         asyncContext.Cookie);
                 } catch
                 {
@@ -834,9 +829,9 @@ namespace Sydavan.Client
                 try
                 {
                     status = Sosslib.UnlockObjAsync(
-                        (SosslibHandle)asyncContext.Handle,
+                        asyncContext.Handle,
                         this.Key.StorlibKey,
-                        (int)lockTicket,
+                        lockTicket,
                         asyncContext.Cookie);
                 } catch (HandleNullException)
                 {
@@ -913,9 +908,9 @@ namespace Sydavan.Client
             try
             {
                 status = Sosslib.UpdateMetadataExtAsync(
-                    (SosslibHandle)asyncContext.Handle,
+                    asyncContext.Handle,
                     this.Key.StorlibKey,
-                    (int)lockTicket,
+                    lockTicket,
                     unlock,
                     asyncContext.Cookie,
                     ssm,
@@ -1550,7 +1545,7 @@ namespace Sydavan.Client
 			{
 				using(StateServerHandle h = new StateServerHandle())
 				{
-					retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, 0, IntPtr.Zero, helper.ExtendedData, helper.GetCreateFlags(createLocked), helper.GetParams(), (SydavanObjMetadata)null, out resultFlags, ref verNum);
+					retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, 0, IntPtr.Zero, helper.ExtendedData, helper.GetCreateFlags(createLocked), helper.GetParams(), null, out resultFlags, ref verNum);
 				}
 			}
 
@@ -1614,7 +1609,7 @@ namespace Sydavan.Client
 			{
 				using(StateServerHandle h = new StateServerHandle())
 				{
-					retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, 0, IntPtr.Zero, helper.ExtendedData, helper.GetCreateFlags(createLocked), helper.GetParams(), (SydavanObjMetadata)null, out resultFlags, ref verNum);
+					retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, 0, IntPtr.Zero, helper.ExtendedData, helper.GetCreateFlags(createLocked), helper.GetParams(), null, out resultFlags, ref verNum);
 				}
 			}
 
@@ -2082,16 +2077,14 @@ namespace Sydavan.Client
 						objectCache.Remove(this.Key);
 					if ((options & ReadOptions.ObjectMayNotExist) != 0)
 					{
-						ReadResult readResult = new ReadResult(StateServerResult.ObjectNotFound);
-						return readResult;
+						return new ReadResult(StateServerResult.ObjectNotFound);
 					}
 				} else if (status == -112) // object locked
 				{
 					this.LockTicket = 0;
 					if ((options & ReadOptions.ObjectMayBeLocked) != 0)
 					{
-						ReadResult readResult = new ReadResult(StateServerResult.ObjectAlreadyLocked);
-						return readResult;
+						return new ReadResult(StateServerResult.ObjectAlreadyLocked);
 					}
 				}
 				throw GetException("read", status, this.Key.ToString());
@@ -2302,7 +2295,7 @@ namespace Sydavan.Client
 				transferFlags |= 16u;
 			using(StateServerHandle h = new StateServerHandle())
 			{
-				retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, this.LockTicket, IntPtr.Zero, bytes, (uint)offset, (uint)count, transferFlags, (SosslibObjParams)null, (SydavanObjMetadata)null, out resultFlags, out verNum);
+				retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, this.LockTicket, IntPtr.Zero, bytes, (uint)offset, (uint)count, transferFlags, null, null, out resultFlags, out verNum);
 			}
 
 			if (retval == -112)
@@ -2367,7 +2360,7 @@ namespace Sydavan.Client
 				transferFlags |= 16u;
 			using(StateServerHandle h = new StateServerHandle())
 			{
-				retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, this.LockTicket, IntPtr.Zero, bytes, (uint)offset, (uint)count, transferFlags, (SosslibObjParams)null, (SydavanObjMetadata)null, out resultFlags, out verNum);
+				retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, this.LockTicket, IntPtr.Zero, bytes, (uint)offset, (uint)count, transferFlags, null, null, out resultFlags, out verNum);
 			}
 
 			if (retval == -112)
@@ -2942,16 +2935,14 @@ namespace Sydavan.Client
 					this.LockTicket = 0;
 					if ((options & ReadOptions.ObjectMayNotExist) != 0)
 					{
-						ReadMetadataResult readResult = new ReadMetadataResult(StateServerResult.ObjectNotFound);
-						return readResult;
+						return new ReadMetadataResult(StateServerResult.ObjectNotFound);
 					}
 				} else if (status == -112) // object locked
 				{
 					this.LockTicket = 0;
 					if ((options & ReadOptions.ObjectMayBeLocked) != 0)
 					{
-						ReadMetadataResult readResult = new ReadMetadataResult(StateServerResult.ObjectAlreadyLocked);
-						return readResult;
+						return new ReadMetadataResult(StateServerResult.ObjectAlreadyLocked);
 					}
 				}
 				throw GetException("read metadata", status, this.Key.ToString());
@@ -3023,7 +3014,7 @@ namespace Sydavan.Client
 			}
 			else
 			{
-				ssm.timeout = (uint)Sosslib.EncodeTimeoutSeconds(Convert.ToUInt32(timeout.TotalSeconds));
+				ssm.timeout = Sosslib.EncodeTimeoutSeconds(Convert.ToUInt32(timeout.TotalSeconds));
 			}
 			ssm.timeout_granularity = 1;
 

@@ -132,7 +132,7 @@ namespace Sydavan.Client
             if (status <= 0)
             {
                 // -112: locked by another client, -109: object not found
-                if (status == -112 || status == -109)
+                if (status == (int)StatusCodes.OBJ_LOCKED || status == (int)StatusCodes.OBJ_NOT_FOUND)
                 {
                     this.LockTicket = 0;
                     putParams.LockTicket = default(LockTicket);
@@ -226,13 +226,13 @@ namespace Sydavan.Client
 
         private void FinishDelete(AsyncContext<DeleteResult> ctx, int status, AsyncCallbackArgs callbackArgs, DeleteOptions options)
         {
-            if (status == 1) {
+            if (status == StateServerException.SC_RETURN_TRUE) {
                 this.LockTicket = 0;
                 objectCache.Remove(this.Key);
                 perfCounters.CountDelete();
                 OnDeleted();
                 ctx.TaskCompletionSource.SetResult(DeleteResult.Success);
-            } else if (status == -109) {
+            } else if (status == (int)StatusCodes.OBJ_NOT_FOUND) {
                 if ((options & DeleteOptions.ObjectMayNotExist) != 0)
                     ctx.TaskCompletionSource.SetResult(DeleteResult.ObjectNotFound);
                 else
@@ -395,7 +395,7 @@ namespace Sydavan.Client
             }
             else
             {
-                if (status == -109) // object not found
+                if (status == (int)StatusCodes.OBJ_NOT_FOUND) // object not found
                 {
                     this.LockTicket = 0;
                     if (ce != null)
@@ -408,7 +408,7 @@ namespace Sydavan.Client
                         ctx.TaskCompletionSource.TrySetResult(new AsyncReadResult(readResult, default(LockTicket), default(ObjectVersion)));
                         return;
                     }
-                } else if (status == -112) // object locked
+                } else if (status == (int)StatusCodes.OBJ_LOCKED) // object locked
                 {
                     this.LockTicket = 0;
                     if ((options & ReadOptions.ObjectMayBeLocked) != 0)
@@ -429,14 +429,14 @@ namespace Sydavan.Client
             byte[] bytes, ReadOptions options, CacheEntry ce,
             uint readObjResultFlags)
         {
-            if (status == 1)
+            if (status == StateServerException.SC_RETURN_TRUE)
             {   // got the data back
                 var wasStale = (readObjResultFlags & 1u) != 0;
                 var readResult = new ReadResult(StateServerResult.Success, bytes, (int)args.VersionNumber, wasStale);
                 ctx.TaskCompletionSource.TrySetResult(new AsyncReadResult(readResult, args));
                 OnRead();
             }
-            else if (status == -109) // the object did not exist
+            else if (status == (int)StatusCodes.OBJ_NOT_FOUND) // the object did not exist
             {
                 this.LockTicket = 0;
                 if (ce != null)
@@ -453,7 +453,7 @@ namespace Sydavan.Client
                     ctx.TaskCompletionSource.TrySetException(GetException("read", status, this.Key.ToString()));
                 }
             }
-            else if (status == -112) // object locked
+            else if (status == (int)StatusCodes.OBJ_LOCKED) // object locked
             {
                 this.LockTicket = 0;
                 if ((options & ReadOptions.ObjectMayBeLocked) != 0)
@@ -524,7 +524,7 @@ namespace Sydavan.Client
 
             var result = new AsyncReadMetadataResult();
 
-            if (status == 1)
+            if (status == StateServerException.SC_RETURN_TRUE)
             {
                 if ((flags & 1u) != 0)
                 {
@@ -562,7 +562,7 @@ namespace Sydavan.Client
             }
             else
             {
-                if (status == -109) // object not found
+                if (status == (int)StatusCodes.OBJ_NOT_FOUND) // object not found
                 {
                     this.LockTicket = 0;
                     if ((options & ReadOptions.ObjectMayNotExist) != 0)
@@ -571,7 +571,7 @@ namespace Sydavan.Client
                         ctx.TaskCompletionSource.TrySetResult(result);
                         return;
                     }
-                } else if (status == -112) // object locked
+                } else if (status == (int)StatusCodes.OBJ_LOCKED) // object locked
                 {
                     this.LockTicket = 0;
                     if ((options & ReadOptions.ObjectMayBeLocked) != 0)
@@ -591,7 +591,7 @@ namespace Sydavan.Client
             int status, AsyncCallbackArgs callbackArgs,
             byte[] bytes, bool isStale, uint resultFlags, AsyncReadMetadataResult result)
         {
-            if (status == 1)
+            if (status == StateServerException.SC_RETURN_TRUE)
             {   // got the data back
                 result.ReadMetadataResult = new ReadMetadataResult(StateServerResult.Success, bytes, isStale);
                 ctx.TaskCompletionSource.TrySetResult(result);
@@ -737,7 +737,7 @@ namespace Sydavan.Client
             Func<int, Exception> exceptionGenerator,
             byte[] bytes)
         {
-            if (status == 1)
+            if (status == StateServerException.SC_RETURN_TRUE)
             {   // got the data back
                 ctx.TaskCompletionSource.TrySetResult(bytes);
             }
@@ -795,13 +795,13 @@ namespace Sydavan.Client
 
             if (!throwOnError)
             {
-                if (status == -109) // object not found
+                if (status == (int)StatusCodes.OBJ_NOT_FOUND) // object not found
                 {
                     this.LockTicket = 0;
                     ctx.TaskCompletionSource.TrySetResult(new AsyncAcquireLockResult(StateServerResult.ObjectNotFound));
                     return;
                 }
-                else if (status == -112) // object locked
+                else if (status == (int)StatusCodes.OBJ_LOCKED) // object locked
                 {
                     this.LockTicket = 0;
                     ctx.TaskCompletionSource.TrySetResult(new AsyncAcquireLockResult(StateServerResult.ObjectAlreadyLocked));
@@ -843,7 +843,7 @@ namespace Sydavan.Client
                     throw;
                 }
 
-                if (status != 1)
+                if (status != StateServerException.SC_RETURN_TRUE)
                 {
                     asyncContext.Dispose();
                     throw GetException("unlock", status, this.Key.ToString());
@@ -855,7 +855,7 @@ namespace Sydavan.Client
 
         private void FinishReleaseLock(AsyncContext<StateServerResult> ctx, int status, AsyncCallbackArgs args)
         {
-            if (status == 1)
+            if (status == StateServerException.SC_RETURN_TRUE)
             {
                 this.LockTicket = 0;
                 ctx.TaskCompletionSource.TrySetResult(StateServerResult.Success);
@@ -921,7 +921,7 @@ namespace Sydavan.Client
                 throw;
             }
 
-            if (status != 1)
+            if (status != StateServerException.SC_RETURN_TRUE)
             {
                 asyncContext.Dispose();
                 throw GetException("update metadata", status, this.Key.ToString());
@@ -935,7 +935,7 @@ namespace Sydavan.Client
             int status,
             AsyncCallbackArgs args)
         {
-            if (status != 1)
+            if (status != StateServerException.SC_RETURN_TRUE)
                 throw GetException("update metadata", status, this.Key.ToString());
             perfCounters.CountUpdate(SydavanObjMetadata.NativeSize);
             ctx.TaskCompletionSource.SetResult(StateServerResult.Success);
@@ -1288,7 +1288,7 @@ namespace Sydavan.Client
 						    return new byte[0];
 					    byte[] retBlob = new byte[bytesToRead];
 					    readStatus = Sosslib.GetReadData(h, retBlob, bytesToRead);
-					    if (readStatus == 1)
+					    if (readStatus == StateServerException.SC_RETURN_TRUE)
 						    return retBlob;
 				    }
 		        }
@@ -1921,7 +1921,7 @@ namespace Sydavan.Client
 
 						byte[] retBlob = new byte[bytesToRead];
 						readStatus = Sosslib.GetReadData(h, retBlob, bytesToRead);
-						if (readStatus == 1)
+						if (readStatus == StateServerException.SC_RETURN_TRUE)
 						{
 							OnRead();
 							return retBlob;
@@ -1938,12 +1938,12 @@ namespace Sydavan.Client
                 }
 				if (status > 0)
 					status = readStatus;
-				if (status == -109) // object not found
+				if (status == (int)StatusCodes.OBJ_NOT_FOUND) // object not found
 				{
 					this.LockTicket = 0;
 					if (!objectMustExist)
 						return null;
-				} else if (status == -112) // object locked
+				} else if (status == (int)StatusCodes.OBJ_LOCKED) // object locked
 				{
 					this.LockTicket = 0;
 				}
@@ -2052,7 +2052,7 @@ namespace Sydavan.Client
 
 						byte[] retBlob = new byte[bytesToRead];
 						readStatus = Sosslib.GetReadData(h, retBlob, bytesToRead);
-						if (readStatus == 1)
+						if (readStatus == StateServerException.SC_RETURN_TRUE)
 						{
 							ReadResult readResult = new ReadResult(StateServerResult.Success, retBlob, correlatedObjectVersion, wasStale);
 							OnRead();
@@ -2070,7 +2070,7 @@ namespace Sydavan.Client
                 }
 				if (status > 0)
 					status = readStatus;
-				if (status == -109) // object not found
+				if (status == (int)StatusCodes.OBJ_NOT_FOUND) // object not found
 				{
 					this.LockTicket = 0;
 					if (versionIsValid != 0)
@@ -2079,7 +2079,7 @@ namespace Sydavan.Client
 					{
 						return new ReadResult(StateServerResult.ObjectNotFound);
 					}
-				} else if (status == -112) // object locked
+				} else if (status == (int)StatusCodes.OBJ_LOCKED) // object locked
 				{
 					this.LockTicket = 0;
 					if ((options & ReadOptions.ObjectMayBeLocked) != 0)
@@ -2298,11 +2298,11 @@ namespace Sydavan.Client
 				retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, this.LockTicket, IntPtr.Zero, bytes, (uint)offset, (uint)count, transferFlags, null, null, out resultFlags, out verNum);
 			}
 
-			if (retval == -112)
+			if (retval == (int)StatusCodes.OBJ_LOCKED)
 				this.LockTicket = 0;
-			if (retval == -109)
+			if (retval == (int)StatusCodes.OBJ_NOT_FOUND)
 				this.LockTicket = 0;
-			if ( retval != 1 )
+			if ( retval != StateServerException.SC_RETURN_TRUE )
 				throw GetException("update", retval, this.Key.ToString());
 			if (unlock) 
 				this.LockTicket = 0; 
@@ -2363,11 +2363,11 @@ namespace Sydavan.Client
 				retval = Sosslib.PutObjExtOpt(h, this.Key.StorlibKey, this.LockTicket, IntPtr.Zero, bytes, (uint)offset, (uint)count, transferFlags, null, null, out resultFlags, out verNum);
 			}
 
-			if (retval == -112)
+			if (retval == (int)StatusCodes.OBJ_LOCKED)
 				this.LockTicket = 0;
-			if (retval == -109)
+			if (retval == (int)StatusCodes.OBJ_NOT_FOUND)
 				this.LockTicket = 0;
-			if ( retval != 1 )
+			if ( retval != StateServerException.SC_RETURN_TRUE )
 				throw GetException("update", retval, this.Key.ToString());
 			if (unlock) 
 				this.LockTicket = 0; 
@@ -2638,8 +2638,8 @@ namespace Sydavan.Client
 
 			if (retval <= 0)
 			{
-				if (retval == -112 ||
-					retval == -109)
+				if (retval == (int)StatusCodes.OBJ_LOCKED ||
+					retval == (int)StatusCodes.OBJ_NOT_FOUND)
 					this.LockTicket = 0;
 				throw GetException( "put", retval, this.Key.ToString() );
 			}
@@ -2745,7 +2745,7 @@ namespace Sydavan.Client
 				}
 			}
 
-			if (retval == 1)
+			if (retval == StateServerException.SC_RETURN_TRUE)
 			{
 					this.LockTicket = 0;
 					objectCache.Remove(Key);
@@ -2753,7 +2753,7 @@ namespace Sydavan.Client
 					OnDeleted();
 					return DeleteResult.Success;
 			}
-			else if (retval == -109)
+			else if (retval == (int)StatusCodes.OBJ_NOT_FOUND)
 			{
 				if ((options & DeleteOptions.ObjectMayNotExist) != 0)
 					return DeleteResult.ObjectNotFound;
@@ -2914,7 +2914,7 @@ namespace Sydavan.Client
 
 						byte[] retBlob = new byte[metadataSize];
 						readStatus = Sosslib.GetReadData(h, retBlob, metadataSize);
-						if (readStatus == 1)
+						if (readStatus == StateServerException.SC_RETURN_TRUE)
 						{
 							return new ReadMetadataResult(StateServerResult.Success, retBlob, isStale);
 						}
@@ -2930,14 +2930,14 @@ namespace Sydavan.Client
                 }
 				if (status > 0)
 					status = readStatus;
-				if (status == -109) // object not found
+				if (status == (int)StatusCodes.OBJ_NOT_FOUND) // object not found
 				{
 					this.LockTicket = 0;
 					if ((options & ReadOptions.ObjectMayNotExist) != 0)
 					{
 						return new ReadMetadataResult(StateServerResult.ObjectNotFound);
 					}
-				} else if (status == -112) // object locked
+				} else if (status == (int)StatusCodes.OBJ_LOCKED) // object locked
 				{
 					this.LockTicket = 0;
 					if ((options & ReadOptions.ObjectMayBeLocked) != 0)
@@ -2982,9 +2982,9 @@ namespace Sydavan.Client
 				retval = Sosslib.UpdateMetadata(h, this.Key.StorlibKey, this.LockTicket, unlock, IntPtr.Zero, ssm);
 			}
 
-			if (retval == -112)
+			if (retval == (int)StatusCodes.OBJ_LOCKED)
 				this.LockTicket = 0;
-			if ( retval != 1 )
+			if ( retval != StateServerException.SC_RETURN_TRUE )
 				throw GetException("update metadata", retval, this.Key.ToString() );
 			if (unlock) 
 				this.LockTicket = 0;
@@ -3016,17 +3016,17 @@ namespace Sydavan.Client
 			{
 				ssm.timeout = Sosslib.EncodeTimeoutSeconds(Convert.ToUInt32(timeout.TotalSeconds));
 			}
-			ssm.timeout_granularity = 1;
+			ssm.timeout_granularity = (byte)TimeoutGranularity.Second;
 
 			int retval;
 			using(StateServerHandle h = new StateServerHandle())
 			{
-				retval = Sosslib.UpdateMetadataExt(h, this.Key.StorlibKey, this.LockTicket, true, IntPtr.Zero, ssm, 512u);
+				retval = Sosslib.UpdateMetadataExt(h, this.Key.StorlibKey, this.LockTicket, true, IntPtr.Zero, ssm, (uint)PutOptions.UpdateObjectTimeout);
 			}
 
-			if (retval == -112)
+			if (retval == (int)StatusCodes.OBJ_LOCKED)
 				this.LockTicket = 0;
-			if (retval != 1)
+			if (retval != StateServerException.SC_RETURN_TRUE)
 				throw GetException("ResetObjectTimeout", retval, this.Key.ToString());
 
 			this.LockTicket = 0;
@@ -3129,12 +3129,12 @@ namespace Sydavan.Client
 
 			if (!throwOnError)
 			{
-				if (retval == -109) // object not found
+				if (retval == (int)StatusCodes.OBJ_NOT_FOUND) // object not found
 				{
 					this.LockTicket = 0;
 					return StateServerResult.ObjectNotFound;
 				}
-				else if (retval == -112) // object locked
+				else if (retval == (int)StatusCodes.OBJ_LOCKED) // object locked
 				{
 					this.LockTicket = 0;
 					return StateServerResult.ObjectAlreadyLocked;
@@ -3154,7 +3154,7 @@ namespace Sydavan.Client
 			{
 				retval = Sosslib.UnlockObj(h, this.Key.StorlibKey, this.LockTicket, IntPtr.Zero);
 			}
-			if ( retval == 1 )
+			if ( retval == StateServerException.SC_RETURN_TRUE )
 			{
 				this.LockTicket = 0;
 				return;

@@ -261,7 +261,7 @@ namespace Sydavan.Client
             // The first failure is rethrown after the loop; each later failure is attached to its
             // Data keyed by appId, so a single bad appId does not stop the others from being
             // tried.
-            Exception prevException = null;
+            Exception firstException = null;
             while (true)
             {
                 // Each pass selects one NoHandler appId under the lock and registers it outside
@@ -320,19 +320,19 @@ namespace Sydavan.Client
                 }
                 catch (StateServerException ex)
                 {
-                    if (prevException == null)
+                    if (firstException == null)
                     {
-                        prevException = ex;
+                        firstException = ex;
                     }
                     // When several appIds fail, the first exception also stores itself under its
                     // own appId.
-                    prevException.Data[currentAppId] = ex;
+                    firstException.Data[currentAppId] = ex;
                 }
             }
 
-            if (prevException != null)
+            if (firstException != null)
             {
-                throw prevException;
+                throw firstException;
             }
         }
 
@@ -406,11 +406,11 @@ namespace Sydavan.Client
         /// </summary>
         private static bool IsEventRegistrationAllowed()
         {
-            string isEventRegistrationAllowed =
+            string settingValue =
                 ConfigurationManager.AppSettings.Get(
                     "sydavan_RegisterEventCallbacks");
-            return string.IsNullOrEmpty(isEventRegistrationAllowed) 
-                || bool.Parse(isEventRegistrationAllowed);
+            return string.IsNullOrEmpty(settingValue) 
+                || bool.Parse(settingValue);
         }
         #endregion
 

@@ -382,10 +382,10 @@ namespace Sydavan.Client
 				}
 				var keyBytes = new byte[SydavanObjKey.NativeSize];
 				_key.CopyTo(keyBytes);
-				byte byte0 = keyBytes[0];
+				byte typeId = keyBytes[0];
 				int length = (int)keyBytes[1];
 
-				return Deserialize((TypeID)byte0, length, keyBytes);
+				return Deserialize((TypeID)typeId, length, keyBytes);
 			}
 		}
 		#endregion

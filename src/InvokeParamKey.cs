@@ -48,12 +48,12 @@ namespace Sydavan.Client {
                 // Strings of up to 19 characters can be stored as immediate values.
                 // Each actual character of the string will occupy 2bytes (hence x2)
                 
-                int surrogateCount = ((String)paramValue).Length;
+                int charCount = ((String)paramValue).Length;
                 
                 // Each UTF-16 code unit takes 2 bytes, so at most 19 units fit the 38-byte
                 // payload; for example, 19 units give 38 bytes and stay immediate, 20 units give
                 // 40 bytes and fall back to an object key.
-                if (surrogateCount * 2L <= 38 ) {
+                if (charCount * 2L <= 38 ) {
                     return TypeID.String;
                 }
                 else {

@@ -538,19 +538,19 @@ namespace Sydavan.Client
                     // no handler is raised.
                     for (int kProcessed = 0; kProcessed < invokeParams.num_keys; kProcessed += KeysPerInvokeBatch)
                     {
-                        int kRemaining = invokeParams.num_keys - kProcessed;
-                        if (kRemaining > KeysPerInvokeBatch)
-                            kRemaining = KeysPerInvokeBatch;
+                        int keysInBatch = invokeParams.num_keys - kProcessed;
+                        if (keysInBatch > KeysPerInvokeBatch)
+                            keysInBatch = KeysPerInvokeBatch;
 
                         // Always true inside the loop, since kProcessed < num_keys.
-                        if (kRemaining > 0)
+                        if (keysInBatch > 0)
                         {
-                            invokeKeys = SydavanObjKey.CreateArray(kRemaining);
+                            invokeKeys = SydavanObjKey.CreateArray(keysInBatch);
 
-                            // Each call fetches the next kRemaining keys of this invocation
+                            // Each call fetches the next keysInBatch keys of this invocation
                             // context, so the batches arrive in sequence.
-                            int error = Sosslib.GetInvokeKeys(invokeParams.context, invokeKeys);
-                            if (error != 1)
+                            int status = Sosslib.GetInvokeKeys(invokeParams.context, invokeKeys);
+                            if (status != 1)
                             {
                                 // Once the first batch has gone out, handlers already own the
                                 // invocation, so a failure is delivered to them as an exception in
@@ -561,7 +561,7 @@ namespace Sydavan.Client
                                     RaiseOnInvokeMethodMoreKeysAsync(
                                         new MethodInvocationArgs(
                                             invokeParams,
-                                            StateServerException.GetException("Invoke", error, null)));
+                                            StateServerException.GetException("Invoke", status, null)));
                                     return 3;
                                 }
                                 else
@@ -572,7 +572,7 @@ namespace Sydavan.Client
                         }
 
                         MethodInvocationArgs methodInvokeArgs = new MethodInvocationArgs(
-                            invokeParams, kRemaining, invokeKeys);
+                            invokeParams, keysInBatch, invokeKeys);
 
                         if (moreKeysRequests)
                         {
@@ -611,13 +611,13 @@ namespace Sydavan.Client
                 //This is a single object invocation
                 try
                 {
-                    IArrayAccessor<SydavanObjKey> sargkeys = SydavanObjKey.CreateArray(invokeParams.num_keys);
-                    if (Sosslib.GetInvokeKeys(invokeParams.context, sargkeys) != 1)
+                    IArrayAccessor<SydavanObjKey> singleObjectKeys = SydavanObjKey.CreateArray(invokeParams.num_keys);
+                    if (Sosslib.GetInvokeKeys(invokeParams.context, singleObjectKeys) != 1)
                     {
                         return -3;
                     }
                     MethodInvocationArgs invokeArgs = new MethodInvocationArgs(
-                        invokeParams, invokeParams.num_keys, sargkeys);
+                        invokeParams, invokeParams.num_keys, singleObjectKeys);
 
                     // If this is a 'smi' event, we need to dispatch it to the event handler as a single "posted event"
                     // instead of a "single object invocation"

@@ -22,7 +22,7 @@ namespace Sydavan.Client
             int                     methodListVersion,
             TimeSpan                timeout) 
         : base(
-            (uint)filter.GetIndexCollection().GetListSize(), 
+            filter.GetIndexCollection().GetListSize(), 
             appId, 
             gridId, 
             opCode, 
@@ -36,8 +36,7 @@ namespace Sydavan.Client
             // The index count and match options must be set after the base constructor has sized
             // the list from the filter's index collection.
             SydavanIndexHdr.num_index = GetListLength();
-            MatchOptions matchVal = filter.GetMatchOptions();
-            SydavanIndexHdr.reserved1 = (UInt32)matchVal;
+            SydavanIndexHdr.reserved1 = (UInt32)filter.GetMatchOptions();
 
             // The blob collection writes the filter's typed index values into the index list
             // allocated by the base constructor.

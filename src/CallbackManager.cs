@@ -797,7 +797,7 @@ namespace Sydavan.Client
                 if (retVal != 1)
                 {
                     throw new StateServerException(
-                        "start IG event handling", retVal, (string)null);
+                        "start IG event handling", retVal, null);
                 }
             }
         }

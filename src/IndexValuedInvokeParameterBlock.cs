@@ -38,7 +38,7 @@ namespace Sydavan.Client
                     {
                         // The slot number is narrowed to UInt16 to fit the spec's index field.
                         specIterator[ index ].index = (UInt16) filterIndexCollection.GetMetadataIndexSlot( sourceIndex );
-                        specIterator[ index ].flags = (UInt16) 1;   // 1 ==>  1 is equals, 0 is not equals
+                        specIterator[ index ].flags = 1;   // 1 ==>  1 is equals, 0 is not equals
 
                         filterIndexCollection[ sourceIndex ].CopyTo( specIterator[ index ].value );
                         ++index;

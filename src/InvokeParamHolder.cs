@@ -275,7 +275,7 @@ namespace Sydavan.Client
 			SydavanObjKey objKey = new SydavanObjKey();
 			// The key is cleared first so that only the fixed marker fields and the Guid are set.
 			SydavanKey.SetNull(objKey);
-			objKey.flags = (byte)2;
+			objKey.flags = 2;
 			objKey.app_id = 0x30000000u;
 			objKey.obj_id.u32_comp[0] = 0xBDBD2121;
 			objKey.obj_id.u32_comp[1] = 0x1;
@@ -383,7 +383,7 @@ namespace Sydavan.Client
 				var keyBytes = new byte[SydavanObjKey.NativeSize];
 				_key.CopyTo(keyBytes);
 				byte typeId = keyBytes[0];
-				int length = (int)keyBytes[1];
+				int length = keyBytes[1];
 
 				return Deserialize((TypeID)typeId, length, keyBytes);
 			}

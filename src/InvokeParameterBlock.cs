@@ -70,7 +70,7 @@ namespace Sydavan.Client
             // Partial seconds round up, so 1.2 seconds becomes 2; any nonzero timeout is at least
             // one second.
             UInt32 timeoutSeconds = invokeTimeout == TimeSpan.Zero
-                ? (UInt32) 0
+                ? 0
                 : (UInt32) Math.Ceiling( invokeTimeout.TotalSeconds );
 
             // 4194303 is 2^22 - 1, the largest accepted value. The unsigned less-than-zero test is
@@ -146,7 +146,7 @@ namespace Sydavan.Client
                 // calls dispose it only once.
                 SydavanIndexList tempList = Interlocked.Exchange(
                     ref _indexList,
-                    (SydavanIndexList) null );
+                    null );
                 if ( tempList != null )
                 {
                     ( (IDisposable) tempList ).Dispose();
@@ -154,10 +154,10 @@ namespace Sydavan.Client
 
                 InvokeParamHolder tempHolder = Interlocked.Exchange(
                     ref _paramHolder,
-                    (InvokeParamHolder) null );
+                    null );
                 if ( tempHolder != null )
                 {
-                    ( (IDisposable) tempHolder ).Dispose();
+                    tempHolder.Dispose();
                 }
             }
         }

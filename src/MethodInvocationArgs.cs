@@ -73,7 +73,6 @@ namespace Sydavan.Client
         {
             _cancelReason = cancelReason;
             _sydavanKeys = null;
-            _evalOpId = (int)(invokeParams.invoke_op);
             _evalOpId = (int)(invokeParams.invoke_op & 0xFFFFFFFF);
             _methodListVersion = (int)(invokeParams.invoke_op >> 32);
             _mergeOpId = (int)(invokeParams.merge_op & 0xFFFFFFFF);
@@ -249,7 +248,6 @@ namespace Sydavan.Client
 			{
 				throw new InvalidOperationException("Object version information is unavailable");
 			}
-			UInt32 targetApp = AppId;
 			for ( int i=0; i < KeyCountInBatch; ++i)
 			{
 				yield return new KeyRefAndVersion(new SydavanObjKeyRef(_sydavanKeys, i), _versions[i]);

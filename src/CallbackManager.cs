@@ -60,7 +60,7 @@ namespace Sydavan.Client
             // Sosslib.Init must succeed before any of the registration calls below, because each
             // of them goes through sosslib; any value other than 1 is a failure.
             int retVal = Sosslib.Init();
-            if (retVal != 1)
+            if (retVal != StateServerException.SC_RETURN_TRUE)
             {
                 // If initialization failed, throw an exception.
                 throw StateServerException.GetException("initialize", retVal, null);
@@ -81,14 +81,14 @@ namespace Sydavan.Client
                 // The process-wide sosslib registrations come first; the per-AppDomain delegates
                 // are attached only after all of them succeed.
                 retVal = RegisterSosslibEventCallback();
-                if (retVal != 1)
+                if (retVal != StateServerException.SC_RETURN_TRUE)
                 {
                     throw StateServerException.GetException(
                         "register event callback with", retVal, null);
                 }
 
                 retVal = RegisterSosslibInvokeCallback();
-                if (retVal != 1)
+                if (retVal != StateServerException.SC_RETURN_TRUE)
                 {
                     throw StateServerException.GetException(
                         "register invoke callback with", retVal, null);
@@ -97,7 +97,7 @@ namespace Sydavan.Client
 
             // Async callbacks are registered whether or not event registration is allowed.
             retVal = RegisterSosslibAsyncCallback();
-            if (retVal != 1)
+            if (retVal != StateServerException.SC_RETURN_TRUE)
             {
                 throw StateServerException.GetException(
                     "register async callback with", retVal, null);
@@ -501,7 +501,7 @@ namespace Sydavan.Client
 
                 // On failure the status becomes RegistrationFailed rather than being removed, so
                 // waiting threads wake up and one of them can retry.
-                if (retVal != 1)
+                if (retVal != StateServerException.SC_RETURN_TRUE)
                 {
                     lock (registeredAppIds.SyncRoot)
                     {
@@ -616,7 +616,7 @@ namespace Sydavan.Client
 
                 // On failure the status goes back to Registered, because sosslib is still
                 // delivering events for this appId.
-                if (retVal != 1)
+                if (retVal != StateServerException.SC_RETURN_TRUE)
                 {
                     lock (registeredAppIds.SyncRoot)
                     {
@@ -794,7 +794,7 @@ namespace Sydavan.Client
                 int retVal = Sosslib.StartIgEventHandling(
                         handle, invocationGridKey.StorlibKey);
 
-                if (retVal != 1)
+                if (retVal != StateServerException.SC_RETURN_TRUE)
                 {
                     throw new StateServerException(
                         "start IG event handling", retVal, null);

@@ -550,7 +550,7 @@ namespace Sydavan.Client
                             // Each call fetches the next keysInBatch keys of this invocation
                             // context, so the batches arrive in sequence.
                             int status = Sosslib.GetInvokeKeys(invokeParams.context, invokeKeys);
-                            if (status != 1)
+                            if (status != StateServerException.SC_RETURN_TRUE)
                             {
                                 // Once the first batch has gone out, handlers already own the
                                 // invocation, so a failure is delivered to them as an exception in
@@ -597,7 +597,7 @@ namespace Sydavan.Client
                     {
                         RaiseOnInvokeMethodMoreKeysAsync(
                             new MethodInvocationArgs(
-                                invokeParams, StateServerException.GetException("Invoke", -115, null)));
+                                invokeParams, StateServerException.GetException("Invoke", (int)StatusCodes.OP_FAILED, null)));
                         return 3;
                     }
                     else
@@ -612,7 +612,7 @@ namespace Sydavan.Client
                 try
                 {
                     IArrayAccessor<SydavanObjKey> singleObjectKeys = SydavanObjKey.CreateArray(invokeParams.num_keys);
-                    if (Sosslib.GetInvokeKeys(invokeParams.context, singleObjectKeys) != 1)
+                    if (Sosslib.GetInvokeKeys(invokeParams.context, singleObjectKeys) != StateServerException.SC_RETURN_TRUE)
                     {
                         return -3;
                     }
@@ -657,7 +657,7 @@ namespace Sydavan.Client
             {
                 uint context = invocationArgs.CallbackContext;
                 status = Sosslib.CompleteInvoke(handle, context, successCount, failCount);
-                if (status != 1)
+                if (status != StateServerException.SC_RETURN_TRUE)
                 {
                     // Frame 1 is the method that called SignalCallbackComplete, logged to show
                     // which path reported the failure.

@@ -8,7 +8,7 @@ namespace Sydavan.Client
     /// </summary>
     class SmiEventParameterBlock : InvokeParameterBlock
     {
-        internal SmiEventParameterBlock(StateServerKey key, uint gridId, InvokeParamHolder paramHolder, int methodListVersion, TimeSpan invokeTimeout) : base((uint)SydavanObjKey.NativeSize, key.AppId, gridId, 0x40000003u, 0, 1, 0, methodListVersion, invokeTimeout, paramHolder)
+        internal SmiEventParameterBlock(StateServerKey key, uint gridId, InvokeParamHolder paramHolder, int methodListVersion, TimeSpan invokeTimeout) : base((uint)SydavanObjKey.NativeSize, key.AppId, gridId, SVCDOTNET_INDEX_OP_SMI_EVENT, 0, 1, 0, methodListVersion, invokeTimeout, paramHolder)
         {
             SydavanIndexList.PayloadAsKey = key.StorlibKey;
             SydavanIndexHdr.reserved1 = 0;

@@ -468,34 +468,34 @@ namespace Sydavan.Client
             }
 
 
-            bool release2;
+            bool releaseAfterPush;
             // Return handle to pool.
             int newUseCount;
-            bool lockTaken2 = false;
+            bool lockTakenForPush = false;
             try
             {
-                spinLock.Enter( ref lockTaken2 );
+                spinLock.Enter( ref lockTakenForPush );
 
                 // The push and the decrement happen in the same critical section so the pool-size
                 // invariant holds at every point.
                 pool.Push( handle );
                 newUseCount = --inUseCount;
-                release2 = ( waitingCount > 0 );
-                if ( release2 )
+                releaseAfterPush = ( waitingCount > 0 );
+                if ( releaseAfterPush )
                 {
                     --waitingCount;
                 }
             }
             finally
             {
-                if ( lockTaken2 )
+                if ( lockTakenForPush )
                 {
                     spinLock.Exit( true );
-                    lockTaken2 = false;
+                    lockTakenForPush = false;
                 }
             }
             
-            if ( release2 )
+            if ( releaseAfterPush )
             {
                 sema.Release();
             }

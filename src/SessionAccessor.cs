@@ -30,24 +30,24 @@ namespace Sydavan.Client
             add
             {
                 CallbackManager.IncrementEventHandlerCount();
-                SessionExpiredEventHandler local, old;
+                SessionExpiredEventHandler localSessionExpired, oldSessionExpired;
                 do
                 {
-                    local = _sessionExpired;
-                    old = Interlocked.CompareExchange(ref _sessionExpired, (SessionExpiredEventHandler)Delegate.Combine(local, value), local);
-                } while (old != local);
+                    localSessionExpired = _sessionExpired;
+                    oldSessionExpired = Interlocked.CompareExchange(ref _sessionExpired, (SessionExpiredEventHandler)Delegate.Combine(localSessionExpired, value), localSessionExpired);
+                } while (oldSessionExpired != localSessionExpired);
             }
             remove
             {
-                SessionExpiredEventHandler local, old, removed;
+                SessionExpiredEventHandler localSessionExpired, oldSessionExpired, newSessionExpired;
                 do
                 {
-                    local = _sessionExpired;
-                    removed = (SessionExpiredEventHandler)Delegate.Remove(local, value);
-                    old = Interlocked.CompareExchange(ref _sessionExpired, removed, local);
-                } while (old != local);
+                    localSessionExpired = _sessionExpired;
+                    newSessionExpired = (SessionExpiredEventHandler)Delegate.Remove(localSessionExpired, value);
+                    oldSessionExpired = Interlocked.CompareExchange(ref _sessionExpired, newSessionExpired, localSessionExpired);
+                } while (oldSessionExpired != localSessionExpired);
 
-                if (local != removed)
+                if (localSessionExpired != newSessionExpired)
                 {
                     try
                     {

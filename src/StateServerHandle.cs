@@ -10,7 +10,7 @@ namespace Sydavan.Client
 	internal sealed class StateServerHandle : System.IDisposable
 	{
 		/// <summary>
-		/// Holds a handle taken from HandlePool. It is null after Dispose or Detatch.
+		/// Holds a handle taken from HandlePool. It is null after Dispose or Detach.
 		/// </summary>
 		private volatile SosslibHandle							_sosslibHandle;
 
@@ -49,7 +49,7 @@ namespace Sydavan.Client
 		/// Hands the handle to the caller. After this, Dispose and the finalizer no longer return
 		/// it to the pool.
 		/// </summary>
-		internal SosslibHandle Detatch()
+		internal SosslibHandle Detach()
 		{
 			return Interlocked.Exchange(ref _sosslibHandle, null);
 		}

@@ -236,7 +236,7 @@ namespace Sydavan.Client.Async
                     {
                         // Detaching is done once; the detached handle is reused by Deregister and
                         // released in Dispose.
-                        _detachedInnerHandle = _detachedInnerHandle ?? Handle.Detatch();
+                        _detachedInnerHandle = _detachedInnerHandle ?? Handle.Detach();
                         if (_detachedInnerHandle == null)
                         {
                             this.Dispose();
@@ -300,11 +300,11 @@ namespace Sydavan.Client.Async
                 }
 
                 Handle.Dispose();
-                var newHandle = Interlocked.Exchange(ref _detachedInnerHandle, null);
+                var detachedHandle = Interlocked.Exchange(ref _detachedInnerHandle, null);
                 // A handle whose id is UInt32.MaxValue is not returned to the pool.
-                if (newHandle != null && newHandle.AsyncContextId != UInt32.MaxValue)
+                if (detachedHandle != null && detachedHandle.AsyncContextId != UInt32.MaxValue)
                 {
-                    HandlePool.ReleaseHandle(newHandle);
+                    HandlePool.ReleaseHandle(detachedHandle);
                 }
 
                 // A task still pending at this point is faulted so awaiters are not left hanging.
@@ -326,7 +326,7 @@ namespace Sydavan.Client.Async
         {
             if (!_isDeregistered)
             {
-                _detachedInnerHandle = _detachedInnerHandle ?? Handle.Detatch();
+                _detachedInnerHandle = _detachedInnerHandle ?? Handle.Detach();
                 if (_detachedInnerHandle != null)
                 {
                     this._isDeregistered = true;

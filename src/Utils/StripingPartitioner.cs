@@ -13,7 +13,7 @@ namespace Sydavan.Client.Utils
         private Func<P> _factory;
         private int _partitionCount;
 
-        private P[] _partions;
+        private P[] _partitions;
 
         public StripingPartitioner(Func<T, int> partitioner, Func<P> factory, int partitionCount)
         {
@@ -36,7 +36,7 @@ namespace Sydavan.Client.Utils
             _partitioner = partitioner;
             _factory = factory;
             _partitionCount = partitionCount;
-            _partions = new P[partitionCount];
+            _partitions = new P[partitionCount];
         }
 
         public P GetPartition(T t)
@@ -44,7 +44,7 @@ namespace Sydavan.Client.Utils
             // A negative partitioner result gives a negative index here, so the partitioner must
             // return non-negative values.
             int partitionIndex = _partitioner(t) % _partitionCount;
-            P partition = _partions[partitionIndex];
+            P partition = _partitions[partitionIndex];
             if (partition != null)
             {
                 return partition;
@@ -53,7 +53,7 @@ namespace Sydavan.Client.Utils
             // Racing threads may each build an instance; only the first stored one wins and the
             // rest are dropped.
             partition = _factory();
-            P result = Interlocked.CompareExchange<P>(ref _partions[partitionIndex], partition, default(P));
+            P result = Interlocked.CompareExchange<P>(ref _partitions[partitionIndex], partition, default(P));
             if (result == null)
             {
                 result = partition;
@@ -69,7 +69,7 @@ namespace Sydavan.Client.Utils
         {
             for (int i = 0; i < _partitionCount; ++i)
             {
-                P p = _partions[i];
+                P p = _partitions[i];
                 if (p != null)
                 {
                     yield return p;

@@ -49,8 +49,6 @@ namespace Sydavan.Client
 		{
 			this.userCallback = userCallback;
 			this.userState = userState;
-			this.userCallback = userCallback;
-			this.userState = userState;
 		}
 
 		AsyncCallback userCallback;

@@ -160,7 +160,7 @@ namespace Sydavan.Client
 				{
 					// Only the named-cache index is accepted, so user-mapped indices 1 to 250
 					// cannot be overwritten.
-					throw new ArgumentOutOfRangeException("reservedIndex",(object)reservedIndex,DAStringResources.ERR_IndexNotInReservedRange);
+					throw new ArgumentOutOfRangeException("reservedIndex",reservedIndex,DAStringResources.ERR_IndexNotInReservedRange);
 				}
 
 				// Register

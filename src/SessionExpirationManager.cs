@@ -69,7 +69,7 @@ namespace Sydavan.Client
 			
 			// Set the cachedObject so the sydavan update operation can avoid re-deserializing the
 			// that which we have already deserialize.
-			dataAccessor.Update((object) session, buffer, 0, cbContents, true);
+			dataAccessor.Update(session, buffer, 0, cbContents, true);
 		}
 		/// <summary>
 		/// If no serializer is registered yet, this waits once, for up to 200 ms, for
@@ -118,7 +118,7 @@ namespace Sydavan.Client
 						Monitor.PulseAll(waitObj);
 					}
 				}
-				StateServerHandle sosslibHandle = new StateServerHandle();
+				new StateServerHandle();
 			}
 		}
 	}

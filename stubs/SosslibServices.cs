@@ -177,7 +177,7 @@ namespace Sydavan.Client
 
         internal static uint GetMaxSvrConn()
         {
-            return (uint)HandlePool.MaxClientPoolSize;
+            return HandlePool.MaxClientPoolSize;
         }
 
         internal static string GetErrorMsg(int statusCode)

@@ -37,7 +37,7 @@ namespace Sydavan.Client
         internal static void WriteKey(BinaryWriter writer, SydavanObjKey key)
         {
             byte[] keyBytes = new byte[KeySize];
-            if ((object)key != null)
+            if (key != null)
                 key.CopyTo(keyBytes);
             writer.Write(keyBytes);
         }

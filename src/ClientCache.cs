@@ -131,7 +131,7 @@ namespace Sydavan.Client
         private const int DEFAULT_PARTITION_COUNT = 1;
         private const int MAX_PARTITION_COUNT = 1000;
 
-        private const int SSERR_NO_MAX_CACHE = -104;
+        internal const int SSERR_NO_MAX_CACHE = -104;
         private const UInt64 DEFAULT_MAX_CACHE_SIZE = 102400000;
 
         private List<ClientCachePartition> partitionList;

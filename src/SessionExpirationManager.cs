@@ -35,11 +35,11 @@ namespace Sydavan.Client
 			// reported as locked, not as missing.
 			if (result.Status == StateServerResult.ObjectAlreadyLocked)
 			{
-				throw new ObjectLockedException("read", -112, dataAccessor.ToString());
+				throw new ObjectLockedException("read", (int)StatusCodes.OBJ_LOCKED, dataAccessor.ToString());
 			}
 			else if (result.Status != StateServerResult.Success)
 			{
-				throw new ObjectNotFoundException("read", -109, dataAccessor.ToString());
+				throw new ObjectNotFoundException("read", (int)StatusCodes.OBJ_NOT_FOUND, dataAccessor.ToString());
 			}
 			else if (result.IsCachedObjectValid)
 			{

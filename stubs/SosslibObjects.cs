@@ -146,7 +146,7 @@ namespace Sydavan.Client
                 StoredObject o = Find(key);
                 if (o == null)
                 {
-                    if ((putFlags & 0x22u) != 0)
+                    if ((putFlags & (uint)(PutOptions.ObjectMustExist | PutOptions.UpdateIfSameVersion)) != 0)
                         return OBJ_NOT_FOUND;
                     o = new StoredObject { Key = new SydavanObjKey(key), KeyString = keyString, CreateTime = Now() };
                     SetParams(o, objParams);
@@ -156,11 +156,11 @@ namespace Sydavan.Client
                 }
                 else
                 {
-                    if ((putFlags & 1u) != 0)
+                    if ((putFlags & (uint)PutOptions.ObjectMustNotExist) != 0)
                         return OBJ_EXISTS;
                     if (o.IsLockedAgainst(lockTicket) || ((putFlags & 8u) != 0 && o.LockTicket != lockTicket))
                         return OBJ_LOCKED;
-                    if ((putFlags & 0x20u) != 0 && version != o.Version)
+                    if ((putFlags & (uint)PutOptions.UpdateIfSameVersion) != 0 && version != o.Version)
                         return VERSION_MISMATCH;
                     if ((putFlags & (uint)PutOptions.UpdateObjectTimeout) != 0 && objParams != null)
                     {

@@ -13,7 +13,7 @@ namespace Sydavan.Client
         private const int MULTI_LOGIN = (int)StatusCodes.MULTI_LOGIN;
         private const int NO_ACTIVE_REM = (int)StatusCodes.NO_ACTIVE_REM;
         private const int CANT_ACCESS_REM = (int)StatusCodes.CANT_ACCESS_REM;
-        private const int NO_MAX_CACHE = (int)StatusCodes.CANT_CONNECT;
+        private const int NO_MAX_CACHE = ClientCache.SSERR_NO_MAX_CACHE;
         private const uint MaxAppId = 0x0FFFFFFF;
 
         private static readonly Dictionary<string, uint> appIds = new Dictionary<string, uint>();

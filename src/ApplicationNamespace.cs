@@ -257,12 +257,12 @@ namespace Sydavan.Client
 			get
 			{
 				System.Collections.Generic.List<ApplicationNamespace> newList = new System.Collections.Generic.List<ApplicationNamespace>();
-				foreach (Hashtable namespaceList in _namespacesByAppIdPartitions.GetInUsePartitions())
+				foreach (Hashtable namespacesById in _namespacesByAppIdPartitions.GetInUsePartitions())
 				{
 					// Registration adds under this lock, so the enumeration takes it too.
-					lock (namespaceList)
+					lock (namespacesById)
 					{
-						foreach (ApplicationNamespace item in namespaceList.Values)
+						foreach (ApplicationNamespace item in namespacesById.Values)
 						{
 							newList.Add(item);
 						}
@@ -806,14 +806,14 @@ namespace Sydavan.Client
 			OnClearing();
 			// Every registered namespace gets its clearing hooks around the single server-wide
 			// clear, because that clear removes their objects too.
-			ApplicationNamespace[] loginNamespaces = AllNamespaces;
-			foreach (ApplicationNamespace item in loginNamespaces)
+			ApplicationNamespace[] registeredNamespaces = AllNamespaces;
+			foreach (ApplicationNamespace item in registeredNamespaces)
 			{
 				item.OnClearing();
 			}
 			// Clear on the shared id removes objects in all applications.
 			base.Clear();
-			foreach (ApplicationNamespace item in loginNamespaces)
+			foreach (ApplicationNamespace item in registeredNamespaces)
 			{
 				item.OnCleared();
 			}

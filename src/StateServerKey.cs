@@ -274,10 +274,10 @@ namespace Sydavan.Client
 				{
                     // The map stores boxed uint values, so the ID is boxed here too and compared
                     // with Equals instead of ==.
-                    object appid = appId;
+                    object boxedAppId = appId;
 					foreach (DictionaryEntry e in appNameToIdMap) 
 					{
-						if (appid.Equals(e.Value)) 
+						if (boxedAppId.Equals(e.Value)) 
 						{
 							return(string)e.Key;
 						}
@@ -292,7 +292,7 @@ namespace Sydavan.Client
 			// Both codes start at the sentinel. That lets the catch block see that ReadAppname
 			// succeeded while GetReadData never ran.
 			int ret = UNUSED_SOSSLIB_ERRCODE;
-			int ret2 = UNUSED_SOSSLIB_ERRCODE;
+			int readStatus = UNUSED_SOSSLIB_ERRCODE;
 
 			uint size = 0;
 			using (StateServerHandle sydavan = new StateServerHandle()) 
@@ -317,10 +317,10 @@ namespace Sydavan.Client
                             // Size comes from the service. The bytes are decoded as ASCII, so any
                             // non-ASCII bytes do not survive the round trip.
                             byte[] buffer = new byte[size];
-                            ret2 = Sosslib.GetReadData(sydavan, buffer, size);
+                            readStatus = Sosslib.GetReadData(sydavan, buffer, size);
 
                             // When there is a record, cache the appname and return it.
-                            if (ret2 == 1) 
+                            if (readStatus == 1) 
                             {
                                 // The name is cached under the ID just read, so a later
                                 // AppNameToId for this name finds it without asking the service.
@@ -352,7 +352,7 @@ namespace Sydavan.Client
 				{
 					// If the read began but its data was not collected, the pending data is
 					// flushed so the next call on this handle is not out of step.
-					if (ret > 0 && ret2 == UNUSED_SOSSLIB_ERRCODE) 
+					if (ret > 0 && readStatus == UNUSED_SOSSLIB_ERRCODE) 
 						Sosslib.FlushReadData(sydavan);
 
 					throw;
@@ -361,7 +361,7 @@ namespace Sydavan.Client
 				// A successful first call means the outcome is decided by the data read, if there
 				// was any; an empty name is no name and no error.
 				if (ret > 0 && size > 0)
-					ret = ret2;
+					ret = readStatus;
 
 				if (ret < 0) 
 				{
@@ -1275,7 +1275,7 @@ namespace Sydavan.Client
                 int ret = UNUSED_SOSSLIB_ERRCODE;
                 // Starts at the sentinel so the catch block can flush a read that began but whose
                 // data was not collected.
-                int ret2 = UNUSED_SOSSLIB_ERRCODE;
+                int readStatus = UNUSED_SOSSLIB_ERRCODE;
 
                 // Size of the data that we will recieve.
                 uint size = 0;
@@ -1299,10 +1299,10 @@ namespace Sydavan.Client
                             {
                                 // Allocate a buffer of the requested size.			        
                                 byte[] buffer = new byte[size];
-                                ret2 = Sosslib.GetReadData(sydavan, buffer, size);
+                                readStatus = Sosslib.GetReadData(sydavan, buffer, size);
 
                                 // If a value was received, cache it as a .NET string.
-                                if (ret2 == 1) 
+                                if (readStatus == 1) 
                                 {
                                     // Stored as UTF-16, so this decode must stay Unicode to match.
                                     originalStringKey = Encoding.Unicode.GetString(buffer);
@@ -1312,7 +1312,7 @@ namespace Sydavan.Client
                     }
                     catch
                     {
-                        if (ret > 0 && ret2 == UNUSED_SOSSLIB_ERRCODE) 
+                        if (ret > 0 && readStatus == UNUSED_SOSSLIB_ERRCODE) 
                             Sosslib.FlushReadData(sydavan);
                         
                         throw;
@@ -1320,7 +1320,7 @@ namespace Sydavan.Client
 
                     // Once the first call succeeds, the data read, if any, decides the result.
                     if (ret > 0 && size > 0) 
-                        ret = ret2;
+                        ret = readStatus;
 
                     if (ret < 0) 
                     {
@@ -1358,7 +1358,7 @@ namespace Sydavan.Client
                 // ret value of the command.
 
                 int ret = UNUSED_SOSSLIB_ERRCODE;
-                int ret2 = UNUSED_SOSSLIB_ERRCODE;
+                int readStatus = UNUSED_SOSSLIB_ERRCODE;
 
                 // Size of the data that we will recieve.
                 uint size = 0;
@@ -1374,10 +1374,10 @@ namespace Sydavan.Client
                         {
                             // Allocate a buffer of the requested size.			        
                             byte[] buffer = new byte[size];
-                            ret2 = Sosslib.GetReadData(sydavan, buffer, size);
+                            readStatus = Sosslib.GetReadData(sydavan, buffer, size);
 
                             // If a value was received, cache it as a .NET string.
-                            if (ret2 == 1) 
+                            if (readStatus == 1) 
                             {
                                 // Typed keys hold their string as UTF-8.
                                 strVal = Encoding.UTF8.GetString(buffer);
@@ -1386,14 +1386,14 @@ namespace Sydavan.Client
                     }
                     catch
                     {
-                        if (ret > 0 && ret2 == UNUSED_SOSSLIB_ERRCODE) 
+                        if (ret > 0 && readStatus == UNUSED_SOSSLIB_ERRCODE) 
                             Sosslib.FlushReadData(sydavan);
                         
                         throw;
                     }
 
                     if (ret > 0 && size > 0) 
-                        ret = ret2;
+                        ret = readStatus;
 
                     if (ret < 0) 
                     {

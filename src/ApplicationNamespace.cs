@@ -609,8 +609,7 @@ namespace Sydavan.Client
 			{
 				return 0;
 			}
-			SydavanKeyList retList = new SydavanKeyList(results);
-			return retList.num_keys;
+			return new SydavanKeyList(results).num_keys;
 		}		
 
 		/// <summary>
@@ -691,7 +690,7 @@ namespace Sydavan.Client
             uint len = (uint)(encodedCreds==null?0:encodedCreds.Length);
 			using (StateServerHandle sessionHandle = new StateServerHandle())
 			{
-				result = Sosslib.Login(sessionHandle, AppId, (string)null, encodedCreds, len);
+				result = Sosslib.Login(sessionHandle, AppId, null, encodedCreds, len);
 			}
 			if (result == StateServerException.SC_NOT_AUTHORIZED)
 			{
@@ -712,13 +711,12 @@ namespace Sydavan.Client
             int result;
             if (encodedCreds != null && encodedCreds.Length > StateServerKey.MAX_CREDS_SIZE)
             {
-                object[] paramArray = new object[] {StateServerKey.MAX_CREDS_SIZE};
-                throw new ArgumentOutOfRangeException(string.Format(DAStringResources.ERR_BadCredentials, paramArray));
+                throw new ArgumentOutOfRangeException(string.Format(DAStringResources.ERR_BadCredentials, new object[] {StateServerKey.MAX_CREDS_SIZE}));
             }
             uint len = (uint) (encodedCreds == null ? 0 : encodedCreds.Length);
             using (StateServerHandle sessionHandle = new StateServerHandle())
             {
-                result = Sosslib.Logout(sessionHandle, AppId, (string)null, encodedCreds, len, scope==LogoutScope.StoreWide);
+                result = Sosslib.Logout(sessionHandle, AppId, null, encodedCreds, len, scope==LogoutScope.StoreWide);
             }
             if (result != StateServerException.SC_RETURN_TRUE)
             {

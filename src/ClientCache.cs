@@ -107,7 +107,7 @@ namespace Sydavan.Client
                                 }
                                 else
                                 {
-                                    throw new StateServerException("initialize cache", getMaxClientCacheSzRet, (string)null);
+                                    throw new StateServerException("initialize cache", getMaxClientCacheSzRet, null);
                                 }
                             }
                             else

@@ -229,7 +229,7 @@ namespace Sydavan.Client
             }
             
             // if no errors were detected, create the packed key structure
-            Key = new SydavanObjKey((uint)appId, storeFlags, keyValue);
+            Key = new SydavanObjKey(appId, storeFlags, keyValue);
             
             // Assign key display value.
             this.displayValue = displayValue;
@@ -393,10 +393,9 @@ namespace Sydavan.Client
 					ret = (int)DataAccessor.RaiseStateServerEvent(ref serverKey, (StateServerEventCode)code);
 				}
 			}
-			catch (Exception ex) 
+			catch (Exception) 
 			{
 				// Exceptions stop here so that none reaches the native callback caller.
-				string mm = ex.Message; // trace
 			}
 			// swallow exception;
 
@@ -616,7 +615,7 @@ namespace Sydavan.Client
                     try {
                         // A shared name lets several applications use the same session AppID.
                         // Configuration errors are ignored and the app-domain ID is used instead.
-                        appname = (string)ConfigurationManager.AppSettings["sydavan_SharedAppName"];
+                        appname = ConfigurationManager.AppSettings["sydavan_SharedAppName"];
                     }
                     catch (Exception) {}
 

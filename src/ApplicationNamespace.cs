@@ -474,7 +474,7 @@ namespace Sydavan.Client
             {
                 // -99 stays the result if the native call throws; the exception is swallowed, the
                 // pending read data is flushed, and -99 is returned.
-                int results = -99;
+                int results = StateServerKey.UNUSED_SOSSLIB_ERRCODE;
                 try
                 {
                     results = Sosslib.GetLocalDTSTats(sessionHandle, StateServerKey.AppNameToId(appName, false), ref totalObjects, ref totalBytes);
@@ -827,7 +827,7 @@ namespace Sydavan.Client
 			}
 			// The native setter returns 1 on success; anything else is reported as a bad format
 			// string.
-			if (Sosslib.SetLogstr(t, (uint) t.Length) != 1)
+			if (Sosslib.SetLogstr(t, (uint) t.Length) != StateServerException.SC_RETURN_TRUE)
 			{
 				throw new ArgumentException("Invalid format string.");
 			}

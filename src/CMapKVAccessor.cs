@@ -377,7 +377,7 @@ namespace Sydavan.Client
         private const int UNUSED_SOSSLIB_ERRCODE = -99;
 
         private const int OK_SYDAVAN_STATUS = 1;
-        private const int SOSERR_OBJECT_NOT_FOUND = -109;
+        private const int SOSERR_OBJECT_NOT_FOUND = (int)StatusCodes.OBJ_NOT_FOUND;
         private const int PARTMAP_SIZE = 1024;
         private const int SIR_OBJECT_CREATED = 1;
         private const uint SIR_MORE_DATA_IN_CACHE = 1;

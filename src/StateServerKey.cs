@@ -113,7 +113,7 @@ namespace Sydavan.Client
         /// Native "item not found" code. The name and key-string reads turn it into a null result
         /// instead of throwing.
         /// </summary>
-        private const int ERR_SOSSLIB_ITEM_NOT_FOUND = -109;
+        private const int ERR_SOSSLIB_ITEM_NOT_FOUND = (int)StatusCodes.OBJ_NOT_FOUND;
 
         // key flags
         private const byte SYDAVAN_OBJ_FLAG_SESSION_KEY = 1;
@@ -320,7 +320,7 @@ namespace Sydavan.Client
                             readStatus = Sosslib.GetReadData(sydavan, buffer, size);
 
                             // When there is a record, cache the appname and return it.
-                            if (readStatus == 1) 
+                            if (readStatus == StateServerException.SC_RETURN_TRUE) 
                             {
                                 // The name is cached under the ID just read, so a later
                                 // AppNameToId for this name finds it without asking the service.
@@ -677,7 +677,7 @@ namespace Sydavan.Client
             // The initial entries 1 to 5 sit one past their slot index. None of them can match its
             // own slot, because a slot only matches IDs equal to its index modulo 5, so empty
             // slots never give a false hit.
-            uint slot = appId % 5;
+            uint slot = appId % APP_ID_REGISTRATION_CACHE_SIZE;
             if (recentlyRegisteredAppIds[slot] == appId) {
                 return;
             }
@@ -694,7 +694,7 @@ namespace Sydavan.Client
         /// A cache hit answers without asking the service.
         /// </summary>
         private static bool IsAppIdRegisteredForEventCallbacks(uint appId) {
-            uint slot = appId % 5;
+            uint slot = appId % APP_ID_REGISTRATION_CACHE_SIZE;
             if (recentlyRegisteredAppIds[slot] == appId) {
                 return true;
             }
@@ -807,7 +807,7 @@ namespace Sydavan.Client
         public static void UnregisterForEvents(uint appId) {
             // Same slot formula as the registration cache, so this is the only slot the ID can
             // occupy.
-            uint slot = appId % 5;
+            uint slot = appId % APP_ID_REGISTRATION_CACHE_SIZE;
 
             // Assume slot is filled by requested appID and take it out if it is 
             if (recentlyRegisteredAppIds[slot] == appId) 
@@ -824,7 +824,7 @@ namespace Sydavan.Client
             CallbackManager.UnregisterAppId(appId);
             
             // Resetting the flag lets a later use of AppID 0 register it again.
-            if (appId == 0) {
+            if (appId == UNNAMED_APP_ID) {
                 unnamedAppIdRegistered = false;
             }
         }
@@ -1301,7 +1301,7 @@ namespace Sydavan.Client
                                 readStatus = Sosslib.GetReadData(sydavan, buffer, size);
 
                                 // If a value was received, cache it as a .NET string.
-                                if (readStatus == 1) 
+                                if (readStatus == StateServerException.SC_RETURN_TRUE) 
                                 {
                                     // Stored as UTF-16, so this decode must stay Unicode to match.
                                     originalStringKey = Encoding.Unicode.GetString(buffer);
@@ -1376,7 +1376,7 @@ namespace Sydavan.Client
                             readStatus = Sosslib.GetReadData(sydavan, buffer, size);
 
                             // If a value was received, cache it as a .NET string.
-                            if (readStatus == 1) 
+                            if (readStatus == StateServerException.SC_RETURN_TRUE) 
                             {
                                 // Typed keys hold their string as UTF-8.
                                 strVal = Encoding.UTF8.GetString(buffer);

@@ -1256,7 +1256,7 @@ namespace Sydavan.Client
         /// Returns the string representation for this key.
         /// </summary>
         /// <returns>A <see cref="System.String"/> that represents this Key.</returns>
-        /// <exception cref="StorlibException">Thrown when there is a failure
+        /// <exception cref="StateServerException">Thrown when there is a failure
         /// accessing the SydaVan Service.</exception>
         public string GetKeyString() 
         {

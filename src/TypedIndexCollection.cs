@@ -432,7 +432,7 @@ namespace Sydavan.Client
 		{
 			if( this.IsFixedSize )
 				throw new NotSupportedException( DAStringResources.ERR_IndexCollectionIsFixedSize );
-			TypedIndexValue attrVal = CheckSuitability( value );
+			TypedIndexValue typedValue = CheckSuitability( value );
 			lock( this.SyncRoot )
 			{
 				int index = 0;
@@ -441,7 +441,7 @@ namespace Sydavan.Client
 				if( IsFixedSize && index >= 8 )
 					throw new NotSupportedException( String.Format( DAStringResources.ERR_FixedSizeCollectionCannotBeExpanded, 8 ) );
 				
-				_Add( new IndexValueHolder( index, index, attrVal ) );
+				_Add( new IndexValueHolder( index, index, typedValue ) );
 				return index;
 			}
 		}
@@ -623,7 +623,7 @@ namespace Sydavan.Client
 		public override void Insert( int index, IndexValue value )
 		{
 			CheckBounds( index );
-			TypedIndexValue attrVal = CheckSuitability( value );
+			TypedIndexValue typedValue = CheckSuitability( value );
 			lock( this.SyncRoot )
 			{
 				int holderIndex = FindIndexValueHolder( index );
@@ -631,10 +631,10 @@ namespace Sydavan.Client
 				if( holderIndex < 0 )
 				{
 					holderIndex = ~holderIndex;
-					_Insert( holderIndex, new IndexValueHolder( index, (TypedIndexValue)attrVal ) );
+					_Insert( holderIndex, new IndexValueHolder( index, (TypedIndexValue)typedValue ) );
 				}
 				else
-					_Insert( holderIndex, new IndexValueHolder( index, (TypedIndexValue)attrVal ) );
+					_Insert( holderIndex, new IndexValueHolder( index, (TypedIndexValue)typedValue ) );
 				// Move everyone else down...
 				for( int i = holderIndex + 1; i < _indexValueHolderCount; i++ )
 				{
@@ -753,15 +753,15 @@ namespace Sydavan.Client
 					Clear( index );
 					return;
 				}
-				TypedIndexValue attrVal = CheckSuitability( value );
+				TypedIndexValue typedValue = CheckSuitability( value );
 				lock( this.SyncRoot )
 				{
 					int holderIndex = FindIndexValueHolder( index );
 					// If we already have a item at this location, replace it...
 					if( holderIndex < 0 )
-						_Insert( ~holderIndex, new IndexValueHolder( index, attrVal ) );
+						_Insert( ~holderIndex, new IndexValueHolder( index, typedValue ) );
 					else
-						_items[holderIndex] = new IndexValueHolder( index, attrVal );
+						_items[holderIndex] = new IndexValueHolder( index, typedValue );
 				}
 			}
 		}

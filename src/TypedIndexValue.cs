@@ -86,7 +86,7 @@ namespace Sydavan.Client
             return new Guid(guidBytes);
         }
 
-        private static void IntializeTypeToTypeCodeMap()
+        private static void InitializeTypeToTypeCodeMap()
         {
             // By adding the type mappings here, we don't need
             // to rely on the static constructors of native typed
@@ -137,7 +137,7 @@ namespace Sydavan.Client
             typeToTypeCodeMap = new Dictionary<System.Type, BlobValueTypeCode>(20);
             // Built-in types are mapped here in the static constructor, so they are available
             // before any lookup.
-            IntializeTypeToTypeCodeMap();
+            InitializeTypeToTypeCodeMap();
         } // static TypedIndexValue()
 
         /// <summary>
@@ -278,7 +278,7 @@ namespace Sydavan.Client
                 throw new ArgumentNullException("type");
             }
 
-            IndexValueTypeCodeAttribute itc = null;
+            IndexValueTypeCodeAttribute typeCodeAttribute = null;
             BlobValueTypeCode typeCode;
 
             // Look through all the classes and their interfaces reflectively until
@@ -287,20 +287,20 @@ namespace Sydavan.Client
             {
                 foreach (System.Type i in t.GetInterfaces())
                 {
-                    itc = (IndexValueTypeCodeAttribute)Attribute.GetCustomAttribute(i, typeof(IndexValueTypeCodeAttribute), false);
-                    if (itc != null)
+                    typeCodeAttribute = (IndexValueTypeCodeAttribute)Attribute.GetCustomAttribute(i, typeof(IndexValueTypeCodeAttribute), false);
+                    if (typeCodeAttribute != null)
                         break;
                 }
-                if (itc != null)
+                if (typeCodeAttribute != null)
                     break;
             }
 
-            if (itc == null)
+            if (typeCodeAttribute == null)
             {
                 throw new ArgumentException(string.Format(DAStringResources.ERR_InvalidTypeForTypeFactory, typeof(IConvertibleToIndexValue).FullName));
             }
 
-            typeCode = itc.TypeCode;
+            typeCode = typeCodeAttribute.TypeCode;
 
             // Custom codes must be at least FirstRuntimeReserved and at most 255, so that they fit
             // the one-byte wire type code.

@@ -14,7 +14,7 @@ namespace Sydavan.Client
         }
 
         protected DerivedBlobValueCollectionBase(TypedIndexCollection indexCollection) 
-            : base((IConvertibleToBlobValueCollection) indexCollection)
+            : base(indexCollection)
         {
             Init(indexCollection);
         }

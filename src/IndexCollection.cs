@@ -29,7 +29,7 @@ namespace Sydavan.Client
 		{
 			if (index < 0 || index >= _items.Length)
 			{
-				throw new ArgumentOutOfRangeException("index", (object)index, string.Format(DAStringResources.ERR_IndexOutOfRange, _items.Length));
+				throw new ArgumentOutOfRangeException("index", index, string.Format(DAStringResources.ERR_IndexOutOfRange, _items.Length));
 			}
 		}
 

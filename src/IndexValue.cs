@@ -33,8 +33,8 @@ namespace Sydavan.Client
             if ( ( value != null ) && ( value.Length > IndexValue.MaxValueByteLength ) )
             {
                 throw new ArgumentException( String.Format(
-                    (string) DAStringResources.ERR_IndexValueTooLarge,
-                    (object) IndexValue.MaxValueByteLength ),
+                    DAStringResources.ERR_IndexValueTooLarge,
+                    IndexValue.MaxValueByteLength ),
                     "value" );
             }
         }
@@ -144,7 +144,7 @@ namespace Sydavan.Client
             // bit of the hash value.
             if ( _value == null )
             {
-                return (int) 0;
+                return 0;
             }
             else
             {

@@ -23,8 +23,7 @@ namespace Sydavan.Client
 				_innerList = new StateServerKey[0];
 			else
 			{
-				SydavanKeyList keyList = new SydavanKeyList(bytes);
-				int numKeys = (int) keyList.num_keys;
+				int numKeys = (int) new SydavanKeyList(bytes).num_keys;
 				_innerList = new StateServerKey[numKeys];
 				int buffOffset = SydavanKeyList.NativeSize;
 				for (int i=0; i<numKeys; i++)

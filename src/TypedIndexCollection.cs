@@ -314,7 +314,7 @@ namespace Sydavan.Client
 				if( ( indexValues[i].flags & 1 ) != 0 )
 				{
 					TypedIndexValue indexValue = new TypedIndexValue( indexValues[i].value );
-					IndexValueHolder holder = new IndexValueHolder( (int)indexValues[i].index, i, indexValue );
+					IndexValueHolder holder = new IndexValueHolder( indexValues[i].index, i, indexValue );
 					int holderIndex = FindIndexValueHolder( i );
 					if( holderIndex < 0 )
 						_Insert( ~holderIndex, holder );
@@ -554,7 +554,7 @@ namespace Sydavan.Client
 					if (_current < 0)
 						throw new InvalidOperationException(DAStringResources.ERR_EnumPositionNotStarted);
 					// current index is past the last element...
-					else if (_current >= (int)_collection.Count)
+					else if (_current >= _collection.Count)
 						throw new InvalidOperationException(DAStringResources.ERR_EnumPositionPastEnd);
 					// Reads from the enumerator's private copy, so changes to the source during
 					// enumeration are not seen; gaps come back as null.
@@ -631,10 +631,10 @@ namespace Sydavan.Client
 				if( holderIndex < 0 )
 				{
 					holderIndex = ~holderIndex;
-					_Insert( holderIndex, new IndexValueHolder( index, (TypedIndexValue)typedValue ) );
+					_Insert( holderIndex, new IndexValueHolder( index, typedValue ) );
 				}
 				else
-					_Insert( holderIndex, new IndexValueHolder( index, (TypedIndexValue)typedValue ) );
+					_Insert( holderIndex, new IndexValueHolder( index, typedValue ) );
 				// Move everyone else down...
 				for( int i = holderIndex + 1; i < _indexValueHolderCount; i++ )
 				{

@@ -458,7 +458,7 @@ namespace Sydavan.Client
                 _typeCode |= ENUM_TC_MODIFIER;
             }
 
-            switch ((int)blobValue.flags & (int)BlobValueFlags.IsNullValue)
+            switch (blobValue.flags & (int)BlobValueFlags.IsNullValue)
             {
                 case (int)BlobValueFlags.IsNullValue:
                     // A null is accepted only for Buffer, String, runtime-reserved codes, or a
@@ -746,8 +746,7 @@ namespace Sydavan.Client
                 return this;
             }
 
-            object convertedValue = Convert.ChangeType(Value, Nullable.GetUnderlyingType(type) ?? type);
-            return Create(type, convertedValue);
+            return Create(type, Convert.ChangeType(Value, Nullable.GetUnderlyingType(type) ?? type));
         }
 
         internal TypedIndexValue(ISparseBitmapIndexValueType value)
@@ -1502,15 +1501,13 @@ namespace Sydavan.Client
                 {
                     SydavanIndexValue sydavan = new SydavanIndexValue();
                     otherValue.CopyTo(sydavan);
-                    TypedIndexValue otherSydavan = new TypedIndexValue(sydavan);
-                    return Equals(otherSydavan);
+                    return Equals(new TypedIndexValue(sydavan));
                 }
                 else if (otherValue._typeCode == BlobValueTypeCode.SydavanIndexValue)
                 {
                     SydavanIndexValue sydavan = new SydavanIndexValue();
                     this.CopyTo(sydavan);
-                    TypedIndexValue asSydavan = new TypedIndexValue(sydavan);
-                    return asSydavan.Equals(otherValue);
+                    return new TypedIndexValue(sydavan).Equals(otherValue);
                 }
                 else
                 {

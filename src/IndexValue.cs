@@ -74,7 +74,7 @@ namespace Sydavan.Client
 
         public static int MaxValueByteLength
         {
-            get { return 32; }
+            get { return NativeLayout.IndexValueSize; }
         }
 
         public IndexValue( byte[] value )

@@ -309,9 +309,9 @@ namespace Sydavan.Client
 			// Reads exactly eight fixed slots; only slots whose flag bit 1 is set become entries,
 			// and slot position i becomes the collection index while the stored index field
 			// becomes the metadata index.
-			for( int i = 0; i < 8; i++ )
+			for( int i = 0; i < MaxIndexValues; i++ )
 			{
-				if( ( indexValues[i].flags & 1 ) != 0 )
+				if( ( indexValues[i].flags & (UInt16)Cluster.TYPEOF_INDEX_SPEC.Used ) != 0 )
 				{
 					TypedIndexValue indexValue = new TypedIndexValue( indexValues[i].value );
 					IndexValueHolder holder = new IndexValueHolder( indexValues[i].index, i, indexValue );
@@ -438,8 +438,8 @@ namespace Sydavan.Client
 				int index = 0;
 				if( _indexValueHolderCount > 0 )
 					index = _items[_indexValueHolderCount-1].IndexCollectionIndex + 1;
-				if( IsFixedSize && index >= 8 )
-					throw new NotSupportedException( String.Format( DAStringResources.ERR_FixedSizeCollectionCannotBeExpanded, 8 ) );
+				if( IsFixedSize && index >= MaxIndexValues )
+					throw new NotSupportedException( String.Format( DAStringResources.ERR_FixedSizeCollectionCannotBeExpanded, MaxIndexValues ) );
 				
 				_Add( new IndexValueHolder( index, index, typedValue ) );
 				return index;
@@ -640,7 +640,7 @@ namespace Sydavan.Client
 				{
 					_items[i].IndexCollectionIndex++;
 					_items[i].MetadataIndex++;
-					if( IsFixedSize && _items[i].IndexCollectionIndex >= 8 )
+					if( IsFixedSize && _items[i].IndexCollectionIndex >= MaxIndexValues )
 					{
 						_indexValueHolderCount--;
 						_items[i].IndexValue = null;

@@ -304,9 +304,9 @@ namespace Sydavan.Client
 
             // Custom codes must be at least FirstRuntimeReserved and at most 255, so that they fit
             // the one-byte wire type code.
-            if (typeCode < BlobValueTypeCode.FirstRuntimeReserved || (int)typeCode > 255)
+            if (typeCode < BlobValueTypeCode.FirstRuntimeReserved || (int)typeCode > byte.MaxValue)
             {
-                throw new ArgumentOutOfRangeException("typeCode", typeCode, string.Format(DAStringResources.ERR_InvalidTypeCodeValue, BlobValueTypeCode.FirstRuntimeReserved + 1, 255));
+                throw new ArgumentOutOfRangeException("typeCode", typeCode, string.Format(DAStringResources.ERR_InvalidTypeCodeValue, BlobValueTypeCode.FirstRuntimeReserved + 1, byte.MaxValue));
             }
 
             // The type-to-code mapping is written even when the factory is being removed, so the
@@ -393,7 +393,7 @@ namespace Sydavan.Client
         {
             _value = sydavanIndexValue.GetBytes();
             _typeCode = BlobValueTypeCode.SydavanIndexValue;
-            _valueLength = 32;
+            _valueLength = NativeLayout.IndexValueSize;
         }
 
         /// <summary>
@@ -569,7 +569,7 @@ namespace Sydavan.Client
                             break;
 
                         case BlobValueTypeCode.SydavanIndexValue:
-                            CheckLength(blobValue, 32);
+                            CheckLength(blobValue, NativeLayout.IndexValueSize);
                             CopyBytesAsValue(blobValue);
                             break;
 
@@ -786,7 +786,7 @@ namespace Sydavan.Client
         /// </summary>
         public static int MaxValueByteLength
         {
-            get { return 32; }
+            get { return NativeLayout.IndexValueSize; }
         }
 
         public TypedIndexValue(byte[] value)

@@ -47,7 +47,7 @@ namespace Sydavan.Client
         {
             _status = status;
             _resultIsCachedObject = true;
-            _readResult = (object)cachedObject;
+            _readResult = cachedObject;
             _objectVersion = objectVersion;
             _byteStreamSize = byteStreamSize;
             _isStale = isStale;

@@ -200,12 +200,12 @@ namespace Sydavan.Client
 
                     // The offset starts at the end of the fixed-size block, where the third parent
                     // key begins.
-                    int validParentKeys = SydavanObjMetadata.NativeSize;
+                    int parentKeyOffset = SydavanObjMetadata.NativeSize;
 
                     for ( int idx = 2; idx < metadata.num_parents; ++idx )
                     {
-                        parentList[ idx ] = new StateServerKey( new SydavanObjKey( serializedMetadata, validParentKeys, SydavanObjKey.NativeSize ) );
-                        validParentKeys += SydavanObjKey.NativeSize;
+                        parentList[ idx ] = new StateServerKey( new SydavanObjKey( serializedMetadata, parentKeyOffset, SydavanObjKey.NativeSize ) );
+                        parentKeyOffset += SydavanObjKey.NativeSize;
                     }
                 }
 

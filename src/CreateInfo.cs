@@ -258,12 +258,12 @@ namespace Sydavan.Client
 
       // Absolute-on-write wins over absolute-on-read when both flags are true.
       if (IsAbsoluteTimeout)
-        objParams.absolute_timeout = (byte)1; // SOSSLIB_ABSOLUTE_TIMEOUT_ON_WRITE
+        objParams.absolute_timeout = (byte)AbsoluteTimeout._absolute; // SOSSLIB_ABSOLUTE_TIMEOUT_ON_WRITE
       else
       if (IsAbsoluteTimeoutOnRead)
-        objParams.absolute_timeout = (byte)2; // SOSSLIB_ABSOLUTE_TIMEOUT_ON_READ
+        objParams.absolute_timeout = (byte)AbsoluteTimeout._absolute_on_read; // SOSSLIB_ABSOLUTE_TIMEOUT_ON_READ
       else
-        objParams.absolute_timeout = 0;       // SOSSLIB_RELATIVE_TIMEOUT_ON_READ
+        objParams.absolute_timeout = (byte)AbsoluteTimeout.False; // SOSSLIB_RELATIVE_TIMEOUT_ON_READ
 
       // A null array and an empty array both mean no parents.
       if( (_dependencies == null) || (_dependencies.Length == 0) )

@@ -60,12 +60,12 @@ namespace Sydavan.Client
 
             // The absolute_timeout byte is a three-way value: 0 is sliding, 1 is absolute, and
             // every other value is treated as reset-on-update with the on-read flag set.
-            if ( metadata.absolute_timeout == 0 )
+            if ( metadata.absolute_timeout == (byte) AbsoluteTimeout.False )
             {
                 _isAbsoluteTimeout = _isAbsoluteTimeoutOnRead = false;
                 _timeoutType = TimeoutType.Sliding;
             }
-            else if ( metadata.absolute_timeout == 1 )
+            else if ( metadata.absolute_timeout == (byte) AbsoluteTimeout._absolute )
             {
                 this._isAbsoluteTimeout = true;
                 _isAbsoluteTimeoutOnRead = false;

@@ -7,7 +7,6 @@ public class ObjectTests
 {
     static readonly byte[] Data = { 1, 2, 3 };
 
-    // J1
     [Fact]
     public void CreatedObjectReadsBack()
     {
@@ -35,7 +34,6 @@ public class ObjectTests
         }
     }
 
-    // J2
     [Fact]
     public void ReadFormsAnswerPresentAndMissingObjects()
     {
@@ -64,7 +62,6 @@ public class ObjectTests
         }
     }
 
-    // J3
     [Fact]
     public void UpdateReplacesTheObjectAndKeepsOrReleasesTheLock()
     {
@@ -83,7 +80,6 @@ public class ObjectTests
         }
     }
 
-    // J4
     [Fact]
     public void PutCreatesOrUpdatesWithMetadata()
     {
@@ -99,7 +95,6 @@ public class ObjectTests
         }
     }
 
-    // J5
     [Fact]
     public void DeleteRemovesTheObject()
     {
@@ -122,7 +117,6 @@ public class ObjectTests
         }
     }
 
-    // J6
     [Fact]
     public void LockKeepsOtherAccessorsOutUntilReleasedOrDisposed()
     {
@@ -145,7 +139,6 @@ public class ObjectTests
         }
     }
 
-    // J7
     [Fact]
     public void ReadMetadataTellsHowTheObjectWasCreated()
     {
@@ -175,7 +168,6 @@ public class ObjectTests
         public CopiedMetadata(ExtendedObjectMetadata copyFrom) : base(copyFrom) { }
     }
 
-    // J8
     [Fact]
     public void UpdateMetadataAndResetTimeoutChangeTheObject()
     {
